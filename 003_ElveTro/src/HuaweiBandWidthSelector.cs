@@ -1,0 +1,36 @@
+namespace ElveTro
+{
+    class HuaweiBandWidthSelector : BandwidthSelector
+    {
+        public HuaweiBandWidthSelector(Connection modemConnection)
+            : base(modemConnection)
+        {
+
+        }
+        /// <summary>
+        /// The methods differ only in the first two SYSCFG fields, the mode and the preference; the
+        /// other fields are the same in every call.
+        /// </summary>
+        public override void gprsPreffered()
+        {
+            c.komutGonder("AT^SYSCFG=2,1,3FFFFFFF,1,2");
+        }
+
+        public override void ThirdGenGPreffered()
+        {
+            c.komutGonder("AT^SYSCFG=2,2,3FFFFFFF,1,2");
+
+        }
+
+
+        public override void gprsOnly()
+        {
+            c.komutGonder("AT^SYSCFG=13,1,3FFFFFFF,1,2");
+        }
+        public override void ThirdGenOnly()
+        {
+            c.komutGonder("AT^SYSCFG=14,2,3FFFFFFF,1,2");
+        }
+    }
+
+}
