@@ -46,13 +46,25 @@ namespace Uninstall
                 {
                    
 
+                    // The language is read before userSettings is deleted below.
+                    String lang = "tr";
+                    if (File.Exists(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\userSettings"))
+                    {
+                        using (FileStream fs = File.OpenRead(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\userSettings"))
+                        {
+                            StreamReader sr = new StreamReader(fs);
+                            // An empty file gives null from ReadLine, which falls back to Turkish.
+                            lang = sr.ReadLine() ?? "tr";
+                        }
+                    }
+
                     try
                     {
                         // The settings file sits in the same folder as this executable, found by
-                        // cutting the path at its last backslash.
-                        if (File.Exists(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf('\\')) + "\\userSettings"))
+                        // cutting the path at its last directory separator.
+                        if (File.Exists(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\userSettings"))
                         {
-                            File.Delete(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf('\\')) + "\\userSettings");
+                            File.Delete(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\userSettings");
                         }
 
                     }
@@ -100,17 +112,6 @@ namespace Uninstall
                     catch (Exception e)
                     {;}
                    
-
-                    String lang = "tr";
-                    if (File.Exists(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf('\\')) + "\\userSettings"))
-                    {
-                        using (FileStream fs = File.OpenRead(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf('\\')) + "\\userSettings"))
-                        {
-                            StreamReader sr = new StreamReader(fs);
-                            // An empty file gives null from ReadLine, which falls back to Turkish.
-                            lang = sr.ReadLine() ?? "tr";
-                        }
-                    }
 
                     // Only the exact first line "tr" selects Turkish; any other value shows
                     // English.

@@ -237,7 +237,7 @@ namespace SDMan
 					return;
 				}
 				if (result == -1) return; // Устройств с таким индексом больше нет
-				if (result == 0) this.listBox2.Items.Add(value);
+				if (result == 0) this.listBox2.Items.Add(value.ToString());
 				// Обновление списка
 				this.listBox2.Refresh();
 			}
@@ -330,7 +330,7 @@ namespace SDMan
 						// gives none.
 						for(int Index=0; Index < (SizeRes - DevResources.sizMEM_HEADER) / MEM_Des.MD_Type; Index++)
 						{
-							ptr = new IntPtr(DevResources.FBufForRes.ToInt32() 
+							ptr = new IntPtr(DevResources.FBufForRes.ToInt64() 
 								+ DevResources.sizMEM_HEADER + Index * MEM_Des.MD_Type);
 							Marshal.PtrToStructure(ptr, MEM_Range);
 							// Ranges with a zero bound or with Min not below Max are not shown.
@@ -365,7 +365,7 @@ namespace SDMan
 						// entry size.
 						for (int Index=0; Index < (SizeRes - DevResources.sizIO_HEADER) / IO_Des.IOD_Type; Index++)
 						{
-							ptr = new IntPtr(DevResources.FBufForRes.ToInt32() 
+							ptr = new IntPtr(DevResources.FBufForRes.ToInt64() 
 								+ DevResources.sizIO_HEADER + Index * IO_Des.IOD_Type);
 							Marshal.PtrToStructure(ptr, IO_Range);
 							if ((IO_Range.IOR_Min != 0) && (IO_Range.IOR_Max != 0) 
@@ -395,7 +395,7 @@ namespace SDMan
 						this.listBox3.Items.Add("DMA Chan.:" + DMA_Des.DD_Alloc_Chan.ToString("D"));
 						for (int Index = 0; Index < (SizeRes - DevResources.sizDMA_HEADER) / DMA_Des.DD_Type; Index++)
 						{
-							ptr = new IntPtr(DevResources.FBufForRes.ToInt32() 
+							ptr = new IntPtr(DevResources.FBufForRes.ToInt64() 
 								+ DevResources.sizDMA_HEADER + Index * DMA_Des.DD_Type);
 							Marshal.PtrToStructure(ptr, DMA_Range);
 							if ((DMA_Range.DR_Min != 0) && (DMA_Range.DR_Max != 0) 
@@ -423,7 +423,7 @@ namespace SDMan
 						this.listBox3.Items.Add( IRQ_Des.IRQD_Alloc_Num.ToString("D"));
 						for(int Index=0; Index < (SizeRes - DevResources.sizIRQ_HEADER) / IRQ_Des.IRQD_Type; Index++)
 						{
-							ptr = new IntPtr(DevResources.FBufForRes.ToInt32() 
+							ptr = new IntPtr(DevResources.FBufForRes.ToInt64() 
 								+ DevResources.sizIRQ_HEADER + Index * IRQ_Des.IRQD_Type);
 							Marshal.PtrToStructure(ptr, IRQ_Range);
 							// A range is shown only when neither bound equals the allocated IRQ,

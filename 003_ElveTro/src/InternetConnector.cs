@@ -71,7 +71,7 @@ namespace ElveTro
             else
             {
                 // Takes the executable's folder by cutting the path at its last backslash.
-                path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + @"\rasphone.pbk";
+                path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + @"\rasphone.pbk";
             }
             pBook = path;
             listener = eventListener;

@@ -59,7 +59,7 @@ namespace ElveTro
                     pcrReader = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\pc.pbl", true);
                 }
                 else {
-                    pcrReader = new StreamReader(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\pc.pbl", true);
+                    pcrReader = new StreamReader(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\pc.pbl", true);
                 }
                 pcPhoneBook = (List<PhoneBookEntry>)mySerializer.Deserialize(pcrReader);
             }
@@ -518,8 +518,8 @@ namespace ElveTro
                 pcrWriter = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\pc.pbl", false, Encoding.UTF8);
             }
             else{
-                File.Delete(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\pc.pbl");
-                pcrWriter = new StreamWriter(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\pc.pbl", false, Encoding.UTF8);
+                File.Delete(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\pc.pbl");
+                pcrWriter = new StreamWriter(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\pc.pbl", false, Encoding.UTF8);
             }
             XmlTextWriter textWriter = new XmlTextWriter(pcrWriter);
             XmlSerializer mySerializer = new XmlSerializer(typeof(List<PhoneBookEntry>));

@@ -24,7 +24,7 @@ namespace ElveTro
 
             string line;
 
-            System.IO.StreamReader sr = new System.IO.StreamReader(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf('\\')) + "\\modems.txt");
+            System.IO.StreamReader sr = new System.IO.StreamReader(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\modems.txt");
             while ((line = sr.ReadLine()) != null)
             {
                 availableModems.Add(line);

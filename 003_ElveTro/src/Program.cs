@@ -46,7 +46,7 @@ namespace ElveTro
                 }
                 else
                 {
-                    logFilePath = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\cclog.txt";
+                    logFilePath = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\cclog.txt";
                     if (File.Exists(logFilePath))
                     {
                         File.Delete(logFilePath);
@@ -61,7 +61,7 @@ namespace ElveTro
 
                 try
                 {
-                    FileStream fs = File.Open(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\userSettings", FileMode.Open);
+                    FileStream fs = File.Open(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\userSettings", FileMode.Open);
                     StreamReader reader = new StreamReader(fs);
                     Settings1.Default.lang = reader.ReadLine();
                     reader.Close();
@@ -74,14 +74,14 @@ namespace ElveTro
                 
                 if (Settings1.Default.lang.CompareTo("tr") == 0)
                 {
-                    file = new StreamReader(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\strings");
+                    file = new StreamReader(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\strings");
                     Program.writeLog("TR");
                     while ((line = file.ReadLine()) != null)
                         lines.Add(line);
                 }
                 else if (Settings1.Default.lang.CompareTo("en") == 0)
                 {
-                    file = new StreamReader(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\en");
+                    file = new StreamReader(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\en");
                     Program.writeLog("EN");
                     while ((line = file.ReadLine()) != null)
                         lines.Add(line);
@@ -94,7 +94,7 @@ namespace ElveTro
 
                 writeLog(Settings1.Default.version);
                 writeLog(Convert.ToString(DateTime.Now));
-                if (File.Exists(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf('\\')) + "\\userSettings"))
+                if (File.Exists(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\userSettings"))
                 {
                     Application.Run(new Form1());
                 }

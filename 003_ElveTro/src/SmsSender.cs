@@ -299,8 +299,10 @@ namespace ElveTro
                     return false;
                 }
                 sonuc = finalMessageIndex;
-                // Reset so that the next stored part waits for its own reference.
+                // Reset both so that the next stored part waits for its own storage index and
+                // reference instead of sending the previous part again.
                 finalMessageIndex = -1;
+                messageIndexInMemory = -1;
             }
 
             if (storeInSim == false)

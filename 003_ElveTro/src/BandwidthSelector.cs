@@ -1,0 +1,20 @@
+namespace ElveTro
+{
+    /// <summary>
+    /// Sets the modem's network mode; each modem family sends its own commands.
+    /// </summary>
+    public abstract class BandwidthSelector
+    {
+        protected Connection c;
+
+        public BandwidthSelector(Connection modemConnection)
+        {
+            c = modemConnection;
+        }
+
+        public abstract void gprsPreffered();
+        public abstract void ThirdGenGPreffered();
+        public abstract void gprsOnly();
+        public abstract void ThirdGenOnly();
+    }
+}
