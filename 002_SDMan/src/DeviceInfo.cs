@@ -84,7 +84,7 @@ namespace DevInfo
 			//Если нет GUIDs - некорректное имя класса
 			if (NumberOfGuids == 0)
 			{
-				return -1;
+				return -2;
 			}
 			if (!flag)
 			{
