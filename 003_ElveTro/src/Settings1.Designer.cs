@@ -5,6 +5,15 @@ namespace ElveTro
     {
         private static Settings1 defaultInstance = ((Settings1)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings1())));
 
+        public Settings1()
+        {
+            // Mono saves a setting still at its default as an empty value, so each is set once.
+            foreach (global::System.Configuration.SettingsProperty property in this.Properties)
+            {
+                this[property.Name] = this[property.Name];
+            }
+        }
+
         public static Settings1 Default
         {
             get { return defaultInstance; }
