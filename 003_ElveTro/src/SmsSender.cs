@@ -300,9 +300,11 @@ namespace ElveTro
                 }
                 sonuc = finalMessageIndex;
                 // Reset both so that the next stored part waits for its own storage index and
-                // reference instead of sending the previous part again.
+                // reference instead of sending the previous part again; no +CMGS reply comes on
+                // this path, so the next part is let go here.
                 finalMessageIndex = -1;
                 messageIndexInMemory = -1;
+                sendNextConcat = true;
             }
 
             if (storeInSim == false)

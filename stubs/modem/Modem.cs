@@ -136,8 +136,8 @@ class Modem
                 case "AT^SYSCFG?": send("^SYSCFG: " + syscfg); break;
                 case "AT^SYSCFG": syscfg = v; break;
                 case "AT+CPBW": case "AT^CPBW":
-                    if (v == "?") send("+CPBW: (1-250),40,(128-255),20");
-                    else if (a.Count == 1) pb.Remove(I(a[0]));
+                    if (v == "?") { send("+CPBW: (1-250),40,(128-255),20"); break; }
+                    if (a.Count == 1) pb.Remove(I(a[0]));
                     else pb[I(a[0])] = new[] { a[1], a[2], n == "AT^CPBW" ? fromUcs(a[3].Substring(2)) : zte ? fromZte(a[3]) : a[3] };
                     save();
                     break;

@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ElveTro;
+using Xunit;
+
+// SMS through SmsManager / SmsReceiver / SmsSender against the modem stand-in (Huawei SIM); a
+// message sent to the SIM's own number comes back as a new message, then its status report.
+public class SmsTests : IDisposable
+{
+    const string own = "905551112233";
+    static string long200 = string.Concat(Enumerable.Repeat("Bu mesaj iki parcaya bolunen bir deneme. ", 5)).Substring(0, 200);
+    ModemSim sim = new ModemSim("huawei");
+    Connection c;
+    SmsManager m;
+
+    public SmsTests()
+    {
+        Program.staticStrings = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_ElveTro/data/en"));
+        c = new Connection(sim.Port);
+        c.startListening();
+        m = new SmsManager(c);
+    }
+
+    public void Dispose()
+    {
+        c.stopListening();
+        c.close();
+        sim.Dispose();
+        // Receiver threads poll these statics; a test that timed out must not hold up the next.
+        SmsReceiver.receiving = false;
+        SmsSender.smsSendingMethod = false;
+    }
+
+    static void waitFor(Func<bool> done, string what)
+    {
+        DateTime end = DateTime.Now.AddSeconds(40);
+        while (!done())
+        {
+            Assert.True(DateTime.Now < end, "timed out: " + what);
+            Thread.Sleep(200);
+        }
+    }
+
+    static void bounded(ThreadStart job, string what)
+    {
+        Thread t = new Thread(job) { IsBackground = true };
+        t.Start();
+        if (!t.Join(40000))
+        {
+            t.Abort(); // a hung send would take the next test's send turn
+            Assert.True(false, "timed out: " + what);
+        }
+    }
+
+    int send(string text, bool storeInSim)
+    {
+        int r = -1;
+        bounded(() => r = m.sendMessage(own, text, storeInSim), "send");
+        return r;
+    }
+
+    int onPc(string text)
+    {
+        lock (m.pcMessages)
+            return m.pcMessages.Count(x => x.no == own && x.text == text);
+    }
+
+    void roundTrip(string text, bool storeInSim)
+    {
+        int before = onPc(text);
+        Assert.InRange(send(text, storeInSim), 0, 255);
+        waitFor(() => onPc(text) == before + 1, "message back on the PC list");
+    }
+
+    [Fact]
+    public void ReadsTheSimMessages()
+    {
+        bounded(m.updateList, "AT+CPMS?");
+        waitFor(() => m.simMessages.Count == 3, "AT+CMGL");
+        Assert.Equal(new[] { "905321234567", "905337654321", "5555" }, m.simMessages.Select(x => x.no));
+        Assert.Equal(new[] { "Merhaba, yarin ofiste gorusuruz.", "Toplantı yarın saat 14:00'te, İstanbul ofisinde.",
+                             "Kalan kullanim: 512 MB internet" }, m.simMessages.Select(x => x.text));
+        Assert.Equal(SmsStatusCodes.REC_UNREAD, m.simMessages[1].statu);
+    }
+
+    [Fact]
+    public void LongAndTurkishMessagesComeBackJoinedAndAreKept()
+    {
+        string tr = "Çiğdem'e söyle: yarın Şişli'de buluşalım, hava ılık olacakmış. Görüşürüz, hoşçakalın Ömer.";
+        roundTrip(long200, false);
+        roundTrip(tr, false);
+        // The SIM copies are deleted, so the PC list must come back from sms.xml.
+        Assert.Contains(new SmsManager(c).pcMessages, x => x.text == tr);
+    }
+
+    // Both parts go through AT+CMGW then AT+CMSS; each part must be sent from its own index.
+    [Fact]
+    public void StoredLongMessageSendsEachPart()
+    {
+        roundTrip(long200, true);
+    }
+
+    [Fact]
+    public void DeliveryReportIsListed()
+    {
+        bool old = Settings1.Default.smsReport;
+        Settings1.Default.smsReport = true;
+        try
+        {
+            int before = onPc(Program.staticStrings[73]);
+            Assert.InRange(send("Rapor istendi", false), 0, 255);
+            waitFor(() => onPc(Program.staticStrings[73]) == before + 1, "status report");
+        }
+        finally
+        {
+            Settings1.Default.smsReport = old;
+        }
+    }
+
+    // Without an SMS centre the PDU starts with 00, so the length SmsSender declares is one octet
+    // short: the modem answers +CMS ERROR: 304 and SmsForm shows its text.
+    [Fact]
+    public void MissingSmsCentreIsReportedAsPduError()
+    {
+        string old = Settings1.Default.smsC;
+        Settings1.Default.smsC = "";
+        try
+        {
+            SmsForm f = new SmsForm(m);
+            field<TextBox>(f, "textBox1").Text = own;
+            field<TextBox>(f, "textBox2").Text = "Merkezsiz";
+            Thread t = new Thread(() => typeof(SmsForm).GetMethod("button1_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(f, new object[] { null, EventArgs.Empty })) { IsBackground = true };
+            t.Start();
+            MyDialogBox box = null;
+            waitFor(() =>
+            {
+                try
+                {
+                    box = Application.OpenForms.OfType<MyDialogBox>().FirstOrDefault(x => x.IsHandleCreated
+                        && field<Label>(x, "label1").Text.StartsWith(Program.staticStrings[84]));
+                }
+                catch (InvalidOperationException) { } // OpenForms changed by another thread
+                return box != null;
+            }, "dialog");
+            string shown = field<Label>(box, "label1").Text;
+            box.Invoke(new Action(() => field<Button>(box, "button1").PerformClick()));
+            Assert.Equal(Program.staticStrings[84] + " (" + own + "): INVALID PDU PARAMETER", shown);
+            Assert.True(t.Join(10000));
+        }
+        finally
+        {
+            Settings1.Default.smsC = old;
+        }
+    }
+
+    static T field<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+    }
+}
