@@ -400,8 +400,10 @@ namespace ElveTro
             statsLabel.Text = stats;
             if (sManager != null)
             {
-                simShown = fill(listBox3, sManager.simMessages.ToArray(), simShown, delegate(SmsH m) { return m.no + "  " + m.date; });
-                pcShown = fill(listBox4, sManager.pcMessages.ToArray(), pcShown, delegate(SmsH m) { return m.no + "  " + m.date; });
+                // Unread messages are marked with a star.
+                Func<SmsH, string> text = delegate(SmsH m) { return (m.statu == SmsStatusCodes.REC_UNREAD ? "* " : "") + m.no + "  " + m.date; };
+                simShown = fill(listBox3, sManager.simMessages.ToArray(), simShown, text);
+                pcShown = fill(listBox4, sManager.pcMessages.ToArray(), pcShown, text);
             }
             if (pbManager != null)
             {
