@@ -19,6 +19,9 @@ public class SmsTests : IDisposable
 
     public SmsTests()
     {
+        // Receiver threads poll these statics; a test that stopped mid-way must not hold up this one.
+        SmsReceiver.receiving = false;
+        SmsSender.smsSendingMethod = false;
         Program.staticStrings = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_ElveTro/data/en"));
         c = new Connection(sim.Port);
         c.startListening();
@@ -30,9 +33,6 @@ public class SmsTests : IDisposable
         c.stopListening();
         c.close();
         sim.Dispose();
-        // Receiver threads poll these statics; a test that timed out must not hold up the next.
-        SmsReceiver.receiving = false;
-        SmsSender.smsSendingMethod = false;
     }
 
     static void waitFor(Func<bool> done, string what)

@@ -235,6 +235,8 @@ public class StkTests
                 }).ToArray();
                 until(() => got().Length == 2, 20);
                 Assert.Equal(new[] { list[0].mText, list[2].mText }, got().OrderBy(x => x == list[2].mText));
+                // the receiver moves both to the PC list; no reading of them is left running
+                until(() => f.sManager.pcMessages.Count(x => x.text == list[0].mText || x.text == list[2].mText) == 2 && !SmsReceiver.receiving, 30);
             }
             finally { stop(f); }
         }
