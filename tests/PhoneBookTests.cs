@@ -25,10 +25,10 @@ public class PhoneBookTests
                 File.Copy(root + n, Path.Combine(exeDir, n));
     }
 
-    // index in the device table: 0 Huawei (COM5), 1 ZTE (COM6)
+    // index in the device table: 0 Huawei (COM5), 1 ZTE (COM6); the window lives on a UI thread (Ui)
     static Form1 owner(int index)
     {
-        Form1 f = new Form1();
+        Form1 f = Ui.Make(() => new Form1());
         f.poManager = new PortsManager();
         f.listBox1SelectedIndex = index;
         Form1.selectedModem = new Ras.DeviceInfo();
@@ -77,8 +77,8 @@ public class PhoneBookTests
     public void HuaweiSimBookReadAddDeleteSurviveReRead()
     {
         using (ModemSim sim = new ModemSim("huawei"))
-        using (Form1 f = owner(0))
         {
+            Form1 f = owner(0);
             Connection c = new Connection(sim.Port);
             PhoneBookManager pb = new PhoneBookManager(c, false, "", f);
             c.startListening();
@@ -98,7 +98,7 @@ public class PhoneBookTests
                 Assert.Equal(new[] { "1 05321234567 129 Ayşe Öztürk", "3 05441112233 129 Şükrü Çağlar",
                                      "4 05551234567 129 Deniz Kaya", "5 +905559876543 146 Işık Güneş" }, read(pb, 4));
             }
-            finally { c.stopListening(); c.close(); }
+            finally { c.stopListening(); c.close(); Ui.Close(f); }
         }
     }
 
@@ -106,8 +106,8 @@ public class PhoneBookTests
     public void ZteSizeFormatAndHexNamesWithoutTurkishLetters()
     {
         using (ModemSim sim = new ModemSim("zte"))
-        using (Form1 f = owner(1))
         {
+            Form1 f = owner(1);
             Connection c = new Connection(sim.Port);
             PhoneBookManager pb = new PhoneBookManager(c, false, "", f);
             c.startListening();
@@ -121,7 +121,7 @@ public class PhoneBookTests
                 pb.addNewEntryToSim("Ayşe Çelik", "05001112233");
                 Assert.Equal("4 05001112233 129 Ayse Celik", read(pb, 4)[3]);
             }
-            finally { c.stopListening(); c.close(); }
+            finally { c.stopListening(); c.close(); Ui.Close(f); }
         }
     }
 

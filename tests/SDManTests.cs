@@ -7,8 +7,8 @@ using System.Windows.Forms;
 using Xunit;
 
 // SDMan's three lists over the SetupAPI stand-in and its shipped table (stubs/setupapi/devices.txt);
-// libsetupapi.so / libcfgmgr32.so come from LD_LIBRARY_PATH.
-public class SDManTests
+// libsetupapi.so / libcfgmgr32.so come from LD_LIBRARY_PATH. The window lives on a UI thread (Ui).
+public class SDManTests : IDisposable
 {
 	static SDManTests()
 	{
@@ -18,21 +18,23 @@ public class SDManTests
 	}
 
 	const BindingFlags Priv = BindingFlags.NonPublic | BindingFlags.Instance;
-	readonly SDMan.WinForm form = new SDMan.WinForm();
+	readonly SDMan.WinForm form = Ui.Make(() => new SDMan.WinForm());
+
+	public void Dispose() { Ui.Close(form); }
 
 	ListBox List(int n) { return (ListBox)typeof(SDMan.WinForm).GetField("listBox" + n, Priv).GetValue(form); }
 
-	string[] Items(int n) { return List(n).Items.Cast<object>().Select(o => o.ToString()).ToArray(); }
+	string[] Items(int n) { return (string[])form.Invoke((Func<string[]>)(() => List(n).Items.Cast<object>().Select(o => o.ToString()).ToArray())); }
 
 	void Select(int n, int index)
 	{
-		List(n).SelectedIndex = index;
-		typeof(SDMan.WinForm).GetMethod("listBox" + n + "_SelectedIndexChanged", Priv).Invoke(form, new object[] { null, EventArgs.Empty });
+		// the list raises its SelectedIndexChanged handler
+		form.Invoke((MethodInvoker)(() => List(n).SelectedIndex = index));
 	}
 
 	void EnumerateClasses()
 	{
-		typeof(SDMan.WinForm).GetMethod("button1_Click", Priv).Invoke(form, new object[] { null, EventArgs.Empty });
+		form.Invoke((MethodInvoker)(() => typeof(SDMan.WinForm).GetMethod("button1_Click", Priv).Invoke(form, new object[] { null, EventArgs.Empty })));
 	}
 
 	[Fact]
@@ -49,7 +51,7 @@ public class SDManTests
 		Select(1, 0);
 		Assert.Equal(new[] { "HUAWEI Mobile Connect - 3G PC UI Interface (COM5)", "ZTE NMEA Device (COM6)",
 			"Communications Port (COM1)" }, Items(2));
-		Assert.Equal("Ports (COM & LPT)", ((TextBox)typeof(SDMan.WinForm).GetField("textBox2", Priv).GetValue(form)).Text);
+		Assert.Equal("Ports (COM & LPT)", form.Invoke((Func<string>)(() => ((TextBox)typeof(SDMan.WinForm).GetField("textBox2", Priv).GetValue(form)).Text)));
 	}
 
 	[Theory]

@@ -91,7 +91,6 @@ public class SmsTests : IDisposable
     public void LongAndTurkishMessagesComeBackJoinedAndAreKept()
     {
         string tr = "Çiğdem'e söyle: yarın Şişli'de buluşalım, hava ılık olacakmış. Görüşürüz, hoşçakalın Ömer.";
-        roundTrip(long200, false);
         roundTrip(tr, false);
         // The SIM copies are deleted, so the PC list must come back from sms.xml.
         Assert.Contains(new SmsManager(c).pcMessages, x => x.text == tr);
@@ -121,6 +120,34 @@ public class SmsTests : IDisposable
         }
     }
 
+    // SmsForm on a UI thread (Ui) as Form1 shows it: recipients and text typed, Send pressed; its
+    // loop ends when the send is over
+    static SmsForm sendFromForm(SmsManager m, string numbers, string text)
+    {
+        SmsForm f = Ui.Make(() => new SmsForm(m));
+        f.BeginInvoke((MethodInvoker)delegate
+        {
+            field<TextBox>(f, "textBox1").Text = numbers;
+            field<TextBox>(f, "textBox2").Text = text;
+            f.Show();
+            field<Button>(f, "button1").PerformClick();
+            Application.ExitThread();
+        });
+        return f;
+    }
+
+    // Each part must wait for its own reference: the first part's must not let the last part go
+    // unanswered, or its late reply ends the next recipient's send at the prompt. The second
+    // recipient is the SIM's own number, so its message comes back.
+    [Fact]
+    public void LongMessageGoesToEveryRecipient()
+    {
+        int before = onPc(long200);
+        SmsForm f = sendFromForm(m, "905001112233;" + own, long200);
+        waitFor(() => f.IsDisposed, "send to both recipients");
+        waitFor(() => onPc(long200) == before + 1, "second recipient's message back on the PC list");
+    }
+
     // Without an SMS centre the PDU starts with 00, so the length SmsSender declares is one octet
     // short: the modem answers +CMS ERROR: 304 and SmsForm shows its text.
     [Fact]
@@ -130,12 +157,7 @@ public class SmsTests : IDisposable
         Settings1.Default.smsC = "";
         try
         {
-            SmsForm f = new SmsForm(m);
-            field<TextBox>(f, "textBox1").Text = own;
-            field<TextBox>(f, "textBox2").Text = "Merkezsiz";
-            Thread t = new Thread(() => typeof(SmsForm).GetMethod("button1_Click", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(f, new object[] { null, EventArgs.Empty })) { IsBackground = true };
-            t.Start();
+            SmsForm f = sendFromForm(m, own, "Merkezsiz");
             MyDialogBox box = null;
             waitFor(() =>
             {
@@ -150,7 +172,7 @@ public class SmsTests : IDisposable
             string shown = field<Label>(box, "label1").Text;
             box.Invoke(new Action(() => field<Button>(box, "button1").PerformClick()));
             Assert.Equal(Program.staticStrings[84] + " (" + own + "): INVALID PDU PARAMETER", shown);
-            Assert.True(t.Join(10000));
+            waitFor(() => f.IsDisposed, "form closed");
         }
         finally
         {

@@ -12,7 +12,7 @@ using Xunit;
 
 // Issue 3: SIM toolkit menu (StkManager, STKOperationsForm), bulk signing (BulkSignManager) and
 // campaigns (KampanyaForm) against the ZTE modem stand-in. Form1 is built as connectModem builds its
-// managers but is not shown (its Load lists ports); its handle lives on a UI thread of the test, so
+// managers but is not shown (its Load lists ports); its handle lives on a UI thread of the test (Ui), so
 // its showOpForm / showTextForm / showFormI run there and their MyDialogBoxes are answered here.
 public class StkTests
 {
@@ -30,12 +30,7 @@ public class StkTests
 
     static Form1 start(ModemSim sim)
     {
-        Form1 f = null;
-        ManualResetEvent made = new ManualResetEvent(false);
-        Thread t = new Thread(() => { f = new Form1(); IntPtr h = f.Handle; made.Set(); Application.Run(); });
-        t.IsBackground = true;
-        t.Start();
-        made.WaitOne();
+        Form1 f = Ui.Make(() => new Form1());
         if (sim == null)
             return f;
         f.c = new Connection(sim.Port);
@@ -50,7 +45,7 @@ public class StkTests
     static void stop(Form1 f)
     {
         if (f.c != null) { f.c.stopListening(); f.c.close(); }
-        f.Invoke((MethodInvoker)Application.ExitThread);
+        Ui.Close(f);
     }
 
     static T field<T>(object o, string name)

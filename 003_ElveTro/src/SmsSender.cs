@@ -309,6 +309,8 @@ namespace ElveTro
 
             if (storeInSim == false)
             {
+                // Cleared so that this part waits for its own reference, not the previous part's.
+                sonuc = -1;
                 b.komutGonder("AT+CMGS=" + ((pdu.Length - 4 - notIncludedinPduLength) / 2));
                 int counter2 = 0;
                 while (!canEnterText && !errorFlag)
