@@ -120,8 +120,8 @@ public class SmsTests : IDisposable
         }
     }
 
-    // SmsForm on a UI thread (Ui) as Form1 shows it: recipients and text typed, Send pressed; its
-    // loop ends when the send is over
+    // SmsForm on a UI thread (Ui) as Form1 shows it: recipients and text typed, Send pressed; the
+    // form closes itself, which ends its loop, when the send is over
     static SmsForm sendFromForm(SmsManager m, string numbers, string text)
     {
         SmsForm f = Ui.Make(() => new SmsForm(m));
@@ -131,7 +131,6 @@ public class SmsTests : IDisposable
             field<TextBox>(f, "textBox2").Text = text;
             f.Show();
             field<Button>(f, "button1").PerformClick();
-            Application.ExitThread();
         });
         return f;
     }
