@@ -226,7 +226,8 @@ namespace ElveTro
                             // An unsupported reply leaves the toolkit with choice 0, which marks
                             // the session ended, before the user is told.
                             menuBack(0);
-                            MyDialogBox.ShowBox(Program.staticStrings[130], 1);
+                            // Shown on the main window's thread, since a dialog disables the open windows.
+                            owner.Invoke((System.Windows.Forms.MethodInvoker)delegate { MyDialogBox.ShowBox(Program.staticStrings[130], 1); });
 
                             owner.showOpForm(false);
                             sessionEnded = true;
