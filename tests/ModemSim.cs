@@ -8,16 +8,17 @@ using System.Threading;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Test fixture: a Huawei or ZTE modem stand-in (stubs/modem) behind socat on a pty link COM5 or
-/// COM6 in a temp folder, using a copy of the shipped SIM file. Dispose stops it and deletes the
-/// folder. Opening Port needs LD_PRELOAD=stubs/out/libserialshim.so in the test process.
+/// Test fixture: a Huawei or ZTE modem stand-in (stubs/modem) on a pty link COM5 or COM6 in a temp
+/// folder, using a copy of the shipped SIM file. socat makes the pty and, with nofork, runs the
+/// stand-in in its own process, so Dispose stops the stand-in itself before it deletes the folder.
+/// Opening Port needs LD_PRELOAD=stubs/out/libserialshim.so in the test process.
 /// </summary>
 public sealed class ModemSim : IDisposable
 {
     public string Port;
     public string SimFile;
     readonly string dir;
-    readonly Process socat;
+    readonly Process modem;
 
     public ModemSim(string kind)
     {
@@ -30,8 +31,8 @@ public sealed class ModemSim : IDisposable
         SimFile = Path.Combine(dir, "sim-" + kind + ".txt");
         File.Copy(Path.Combine(bin, "sim-" + kind + ".txt"), SimFile);
         Port = Path.Combine(dir, kind == "zte" ? "COM6" : "COM5");
-        socat = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + Port + ",raw,echo=0 \"EXEC:mono "
-            + Path.Combine(bin, "Modem.exe") + " --" + kind + " " + SimFile + "\"") { UseShellExecute = false });
+        modem = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + Port + ",raw,echo=0 \"EXEC:mono "
+            + Path.Combine(bin, "Modem.exe") + " --" + kind + " " + SimFile + "\",nofork") { UseShellExecute = false });
         for (int i = 0; i < 100 && !File.Exists(Port); i++)
             Thread.Sleep(50);
     }
@@ -40,8 +41,8 @@ public sealed class ModemSim : IDisposable
     {
         try
         {
-            socat.Kill();
-            socat.WaitForExit(5000);
+            modem.Kill();
+            modem.WaitForExit(5000);
         }
         catch (InvalidOperationException) { }
         Directory.Delete(dir, true);
