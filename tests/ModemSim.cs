@@ -10,7 +10,7 @@ using System.Threading;
 /// <summary>
 /// Test fixture: a Huawei or ZTE modem stand-in (stubs/modem) on a pty link COM5 or COM6 in a temp
 /// folder, using a copy of the shipped SIM file. socat makes the pty and, with nofork, runs the
-/// stand-in in its own process, so Dispose stops the stand-in itself before it deletes the folder.
+/// stand-in in socat's own process, so Dispose stops the stand-in itself before it deletes the folder.
 /// Opening Port needs LD_PRELOAD=stubs/out/libserialshim.so in the test process.
 /// </summary>
 public sealed class ModemSim : IDisposable
