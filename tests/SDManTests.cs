@@ -66,6 +66,20 @@ public class SDManTests : IDisposable
 	}
 
 	[Fact]
+	public void UnknownClassIsReportedInTheDeviceList()
+	{
+		EnumerateClasses();
+		form.Invoke((MethodInvoker)(() =>
+		{
+			List(1).Items.Add("NoSuchClass");
+			((System.Collections.ArrayList)typeof(SDMan.WinForm).GetField("DevCl", Priv).GetValue(form)).Add("");
+		}));
+		Select(1, 2);
+		Assert.Equal(new[] { "Ports", "MEDIA", "NoSuchClass" }, Items(1));
+		Assert.Equal(new[] { "Incorrect name of Class" }, Items(2));
+	}
+
+	[Fact]
 	public void UnknownClassNameGivesMinus2()
 	{
 		StringBuilder value = new StringBuilder("old");

@@ -155,19 +155,26 @@ public class StkTests
     [Fact]
     public void BulkSigningAsksPasswordOnce()
     {
+        string log = Path.GetTempFileName();
         using (ModemSim sim = new ModemSim("zte"))
         {
             Form1 f = start(sim);
             try
             {
+                // the log (as Program.Main opens it) never gets the password
+                typeof(Program).GetField("logFilePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, log);
+                Program.logFile = new StreamWriter(log);
                 bulk(f);
                 answer("Şifre", "2468");
                 answer("İmza 1 parmak izi");
                 // the second signature is answered with the kept password, without a dialog
                 until(() => f.stkManager.props[1].StartsWith("İmza 2 parmak izi"), 10);
                 noDialog("İmza 2");
+                Program.logFile.Close();
+                Assert.Contains("ZSELM", File.ReadAllText(log));
+                Assert.DoesNotContain("2468", File.ReadAllText(log));
             }
-            finally { stop(f); }
+            finally { stop(f); typeof(Program).GetField("logFilePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ""); }
         }
     }
 

@@ -16,7 +16,7 @@ namespace Uninstall
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // Any non-zero value skips all cleanup below, so this default keeps the settings and
+            // A failure code skips all cleanup below, so this default keeps the settings and
             // shortcuts in place if msiexec cannot be started.
             int exitCode = 1602;
             string s = System.Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "\\ElveTro.lnk";
@@ -40,9 +40,9 @@ namespace Uninstall
             { ;}
          
 
-                // Cleanup runs only when the installer reports exit code 0; a cancelled or failed
-                // removal leaves everything untouched.
-                if (exitCode == 0)
+                // Cleanup runs only when the installer reports success (0, or 3010 / 1641 when a
+                // restart is needed); a cancelled or failed removal leaves everything untouched.
+                if (exitCode == 0 || exitCode == 3010 || exitCode == 1641)
                 {
                    
 

@@ -242,6 +242,7 @@ namespace SDMan
 		//     CM_Get_First_Log_Conf
 		//     CM_Get_Next_Res_Des
 		//     CM_Free_Res_Des_Handle
+		//     CM_Free_Log_Conf_Handle
 		//     CM_Get_Res_Des_Data_Size
 		//     CM_Get_Res_Des_Data
 		// 		
@@ -262,6 +263,10 @@ namespace SDMan
 
 		[DllImport("cfgmgr32.dll")]
 		private static extern UInt32 CM_Free_Res_Des_Handle(
+		   UInt32 handle);
+
+		[DllImport("cfgmgr32.dll")]
+		private static extern UInt32 CM_Free_Log_Conf_Handle(
 		   UInt32 handle);
 
 		[DllImport("cfgmgr32.dll")]
@@ -369,7 +374,7 @@ namespace SDMan
 				IntPtr.Zero,
 				DIGCF_PRESENT);
 			//Если не найдено, то выйти из функции
-			if (FResDeviceInfoSet.ToInt32() == -1)
+			if (FResDeviceInfoSet.ToInt64() == -1)
 			{
 				// SetupDiGetClassDevs reports failure as INVALID_HANDLE_VALUE (-1).
 				FResourceType = TypR;
@@ -448,7 +453,7 @@ namespace SDMan
 			if (result == 0)
 			{
 				// On success ResHandle holds the first descriptor of type TypR and the device info
-				// set stays open.
+				// set and the configuration stay open until CloseResources.
 				FResourceType = TypR;
 				FResourceOpen = true;
 				PrevResHandle = 0;
@@ -460,6 +465,7 @@ namespace SDMan
 			{
 				//Высвобождение хэндла н/з устройств
 				SetupDiDestroyDeviceInfoList(FResDeviceInfoSet);
+				CM_Free_Log_Conf_Handle(CurrConf);
 
 				FResourceType = TypR;
 				FResourceOpen = true;
@@ -500,6 +506,16 @@ namespace SDMan
 			{
 				CM_Free_Res_Des_Handle(ResHandle);
 				ResHandle = 0;
+			}
+			if (CurrConf != 0)
+			{
+				CM_Free_Log_Conf_Handle(CurrConf);
+				CurrConf = 0;
+			}
+			if (FResDeviceInfoSet != IntPtr.Zero)
+			{
+				SetupDiDestroyDeviceInfoList(FResDeviceInfoSet);
+				FResDeviceInfoSet = IntPtr.Zero;
 			}
 			return true;
 		}

@@ -225,19 +225,20 @@ namespace SDMan
 			// Перебор устройств данного класса и вывод информации о них
 			while (true)
 			{
-				// Codes handled: 0 adds the device, -1 ends the list, -2 means an unknown class
-				// name; any other code skips that index.
+				// Codes handled: -1 ends the list, -2 means an unknown class name; any other code
+				// adds the index (with an empty name when none was read), so the list position
+				// stays the enumeration index.
 				result = DevInfo.DeviceInfo.EnumerateDevices(MemberIndex, 
 					this.listBox1.Items[this.listBox1.SelectedIndex].ToString(), value);
 				// Incremented before the result checks so a skipped index is not retried.
 				MemberIndex++;
 				if (result == -2) 
 				{
-					this.listBox1.Items.Add("Incorrect name of Class");
+					this.listBox2.Items.Add("Incorrect name of Class");
 					return;
 				}
 				if (result == -1) return; // Устройств с таким индексом больше нет
-				if (result == 0) this.listBox2.Items.Add(value.ToString());
+				this.listBox2.Items.Add(value.ToString());
 				// Обновление списка
 				this.listBox2.Refresh();
 			}

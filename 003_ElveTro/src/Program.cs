@@ -302,6 +302,7 @@ namespace ElveTro
             {
                 INTERNET_SETTINGS.SetValue("ProxyEnable", 0);
             }
+            INTERNET_SETTINGS.Close();
 
         }
     }

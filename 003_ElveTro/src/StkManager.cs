@@ -83,7 +83,8 @@ namespace ElveTro
 
         public void sendText(int type, string text)
         {
-            Program.writeLog(text);
+            // The text may be a signing password, so only its length is logged.
+            Program.writeLog(new string('*', text.Length));
             // The input type comes first and the text is appended raw, so any comma in the text
             // becomes part of the command.
             baglanti.komutGonder("AT+ZINPR=" + Convert.ToString(type) + "," + text);

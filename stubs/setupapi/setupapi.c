@@ -172,6 +172,11 @@ uint32_t CM_Free_Res_Des_Handle(uint32_t handle)
 	return CR_SUCCESS;
 }
 
+uint32_t CM_Free_Log_Conf_Handle(uint32_t handle)
+{
+	return CR_SUCCESS;
+}
+
 /* header size and range entry size per type (mem, io, dma, irq), as DevResources reads them */
 static const int headSize[] = { 0, 32, 28, 16, 20 }, rangeSize[] = { 0, 40, 48, 12, 12 };
 
