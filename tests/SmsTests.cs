@@ -179,6 +179,24 @@ public class SmsTests : IDisposable
         }
     }
 
+    // With AT+CMEE=0 the modem answers the rejected PDU (no SMS centre) with a bare ERROR.
+    [Fact]
+    public void BareErrorEndsTheSend()
+    {
+        string old = Settings1.Default.smsC;
+        Settings1.Default.smsC = "";
+        c.komutGonder("AT+CMEE=0");
+        try
+        {
+            Assert.Equal(-1, send("Merkezsiz", false));
+            Assert.Equal(-1, send("Merkezsiz", true));
+        }
+        finally
+        {
+            Settings1.Default.smsC = old;
+        }
+    }
+
     static T field<T>(object o, string name)
     {
         return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);

@@ -75,9 +75,8 @@ namespace ElveTro
                 {
                     SmsSender.canEnterText = true;
                 }
-                // An error line with a numeric code after the colon sets errorFlag and stores that
-                // code as the result; a bare "ERROR" fails to parse, is only logged and does not
-                // set the flag.
+                // An error line sets errorFlag; one with a numeric code after the colon first stores
+                // that code as the result, while a bare "ERROR" fails to parse and is logged.
                 if (str.ToLower().IndexOf("error") != -1)
                 {
                     int a = -1;
@@ -86,13 +85,13 @@ namespace ElveTro
                     try
                     {
                         a = Int32.Parse(str);
-                        this.errorFlag = true;
                         sonuc = a;
                     }
                     catch (Exception ex)
                     {
                         Program.writeLog(ex.Message);
                     }
+                    this.errorFlag = true;
                 }
             }
         }
@@ -260,8 +259,16 @@ namespace ElveTro
                 // part. For example, a 60-character PDU with a 12-digit centre number gives
                 // (60-4-12)/2 = 22.
                 b.komutGonder("AT+CMGW=" + ((pdu.Length - 4 - notIncludedinPduLength) / 2));
+                int counter2 = 0;
                 while (!canEnterText && !errorFlag)
                 {
+                    // The prompt wait gives up after about 125 s (250 polls of 500 ms).
+                    if (counter2 == 250)
+                    {
+                        errorFlag = true;
+                        break;
+                    }
+                    counter2++;
                     System.Threading.Thread.Sleep(500);
                 }
                 if (errorFlag)
@@ -330,11 +337,20 @@ namespace ElveTro
                 }
                 b.komutGonder(pdu + c);
                 canEnterText = false;
-                // This loop ends only when receivedCommand sets sonuc, either from a reference or
-                // from a numeric error code.
-                while (sonuc == -1)
+                // This loop ends when receivedCommand sets sonuc, from a reference or from a numeric
+                // error code, or errorFlag, from any error line.
+                counter2 = 0;
+                while (sonuc == -1 && !errorFlag)
                 {
                     System.Threading.Thread.Sleep(300);
+                    counter2++;
+                    // This gives up after about 90 s (300 polls of 300 ms) with no reference.
+                    if (counter2 == 300)
+                        errorFlag = true;
+                }
+                if (errorFlag)
+                {
+                    return false;
                 }
             }
 

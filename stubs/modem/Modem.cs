@@ -16,7 +16,7 @@ class Modem
     class Msg { public int st; public string pdu, plain; }
 
     static readonly object L = new object();
-    static bool zte, ready, pasr;
+    static bool zte, ready, pasr, cmee = true;
     static string file, syscfg = "2,2,3FFFFFFF,1,2", shown;
     static Stream inp = Console.OpenStandardInput(), outp = Console.OpenStandardOutput();
     static List<string> lines = new List<string>();
@@ -132,6 +132,7 @@ class Modem
                         if (creg != 3) cur = i;
                     }
                     break;
+                case "AT+CMEE": cmee = v != "0"; break;
                 case "AT^SYSINFO": send("^SYSINFO: 2,3,0," + (syscfg.StartsWith("13,") ? 3 : 5) + ",1"); break;
                 case "AT^SYSCFG?": send("^SYSCFG: " + syscfg); break;
                 case "AT^SYSCFG": syscfg = v; break;
@@ -226,7 +227,8 @@ class Modem
             }
         }
         catch (Exception) { r = "ERROR"; }
-        if (r != null) send(r);
+        // AT+CMEE=0 turns error codes off: every error is a bare ERROR.
+        if (r != null) send(cmee || !r.Contains("ERROR") ? r : "ERROR");
     }
 
     static void setReady()
