@@ -110,7 +110,7 @@ namespace ElveTro
             // The result is -1 until a reference or an error code arrives; every wait loop below
             // treats -1 as "not yet".
             sonuc = -1;
-            s.no.Trim();
+            s.no = s.no.Trim();
             b.komutGonder("AT+CMGF=0");
             System.Threading.Thread.Sleep(200);
 
