@@ -179,6 +179,31 @@ public class SmsTests : IDisposable
         }
     }
 
+    // Three messages and their reports come in while a send holds the reads back: a report waiting
+    // for its turn must not block the notices behind it, and each message is read from its own index.
+    [Fact]
+    public void MessagesAndReportsArrivingDuringASendAreEachRead()
+    {
+        bool old = Settings1.Default.smsReport;
+        Settings1.Default.smsReport = true;
+        try
+        {
+            string[] texts = { "Birinci not", "Ikinci not", "Ucuncu not" };
+            int reports = onPc(Program.staticStrings[73]);
+            foreach (string t in texts)
+                Assert.InRange(send(t, false), 0, 255);
+            SmsSender.smsSendingMethod = true; // another send in progress until every notice is in
+            Thread.Sleep(8000);
+            SmsSender.smsSendingMethod = false;
+            waitFor(() => onPc(Program.staticStrings[73]) == reports + 3, "three reports");
+            waitFor(() => texts.All(t => onPc(t) == 1), "each message once on the PC list");
+        }
+        finally
+        {
+            Settings1.Default.smsReport = old;
+        }
+    }
+
     // With AT+CMEE=0 the modem answers the rejected PDU (no SMS centre) with a bare ERROR.
     [Fact]
     public void BareErrorEndsTheSend()

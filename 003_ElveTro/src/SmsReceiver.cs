@@ -25,6 +25,7 @@ namespace ElveTro
         bool gettingReport;
 
         public static bool receiving = false;
+        static object receivingLock = new object(); // lets one reading thread at a time see receiving cleared and set it
 
         public Thread irregularSMS;
 
@@ -197,7 +198,7 @@ namespace ElveTro
 
                 else //gettin new message
                 {
-                    s.ind = newMessageIndex;
+                    s.ind = toBeDeleted;
                     s.statu = SmsStatusCodes.REC_UNREAD;
                     if (Settings1.Default.simStore)
                     {
@@ -446,21 +447,21 @@ namespace ElveTro
         private void getNewMessageFromStatu(int index)
         {
             tempIndex = index;
-            irregularSMS = new Thread(new ThreadStart(startGettingStatu));
+            irregularSMS = new Thread(() => startGettingStatu(index));
             irregularSMS.Start();
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
-        private void startGettingStatu()
+        private void startGettingStatu(int tempIndex2)
         {
-
-            while (receiving)
+            lock (receivingLock)
             {
-                System.Threading.Thread.Sleep(2000);
-            }
+                while (receiving)
+                {
+                    System.Threading.Thread.Sleep(2000);
+                }
 
-            receiving = true;
-            int tempIndex2 = tempIndex;
+                receiving = true;
+            }
             while (SmsSender.smsSendingMethod)
             {
                 System.Threading.Thread.Sleep(1000);
@@ -480,22 +481,23 @@ namespace ElveTro
         private void getNewMessageFromModem(int newMessageIndex)
         {
             this.newMessageIndex = newMessageIndex;
-            irregularSMS = new Thread(new ThreadStart(startGettingModem));
+            irregularSMS = new Thread(() => startGettingModem(newMessageIndex));
             irregularSMS.Start();
             
         }
 
-        private void startGettingModem()
+        private void startGettingModem(int tempIndex2)
         {
-            
-            while (receiving) // if modem is receiving another command we will wait until it finishes
+            lock (receivingLock)
             {
-                Thread.Sleep(1500);
+                while (receiving) // if modem is receiving another command we will wait until it finishes
+                {
+                    Thread.Sleep(1500);
+                }
+                receiving = true;
             }
-            receiving = true;
 
-            tempIndex = newMessageIndex;
-            int tempIndex2 = tempIndex;
+            tempIndex = tempIndex2;
             while (SmsSender.smsSendingMethod) // if modem is sending a message we will wait until it finishes
             {
                 System.Threading.Thread.Sleep(1000);
@@ -513,18 +515,20 @@ namespace ElveTro
         public void getNewMessageFromSim(int index)
         {
             newMessageIndex = index;
-            irregularSMS = new Thread(new ThreadStart(startGettingSIM));
+            irregularSMS = new Thread(() => startGettingSIM(index));
             irregularSMS.Start();
         }
 
-        private void startGettingSIM()
+        private void startGettingSIM(int tempIndex2)
         {
-            while (receiving)
+            lock (receivingLock)
             {
-                System.Threading.Thread.Sleep(500);
+                while (receiving)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+                receiving = true;
             }
-            receiving = true;
-            int tempIndex2 = newMessageIndex;
             while (SmsSender.smsSendingMethod)
             {
                 System.Threading.Thread.Sleep(1000);
