@@ -204,6 +204,27 @@ public class SmsTests : IDisposable
         }
     }
 
+    // With simStore a new message stays on the SIM; a later listing must still list by index and status.
+    [Fact]
+    public void ListingAfterASimStoredNewMessage()
+    {
+        bool old = Settings1.Default.simStore;
+        Settings1.Default.simStore = true;
+        try
+        {
+            Assert.InRange(send("SIMde kalsin", false), 0, 255);
+            waitFor(() => m.simMessages.Any(x => x.text == "SIMde kalsin"), "new message on the SIM list");
+            bounded(m.updateList, "AT+CPMS?");
+            waitFor(() => m.simMessages.Count == 4, "AT+CMGL");
+            Assert.Equal(new[] { 1, 2, 3, 4 }, m.simMessages.Select(x => x.ind));
+            Assert.Equal(SmsStatusCodes.REC_READ, m.simMessages[0].statu);
+        }
+        finally
+        {
+            Settings1.Default.simStore = old;
+        }
+    }
+
     // With AT+CMEE=0 the modem answers the rejected PDU (no SMS centre) with a bare ERROR.
     [Fact]
     public void BareErrorEndsTheSend()

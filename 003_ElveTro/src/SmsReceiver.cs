@@ -324,8 +324,8 @@ namespace ElveTro
                         {
                             SmsManager.unreadMessageExists = true;
                         }
-                        gettingNewMessage = false;
                     }
+                    gettingNewMessage = false;
                 }
                     
                 waitingForText = false;
