@@ -225,6 +225,29 @@ public class SmsTests : IDisposable
         }
     }
 
+    // A phone's long Unicode message: 67 characters a part, the last part coming first.
+    class Part : SMSPDULib.SMS
+    {
+        public string Of(byte i, string text) { return compose(SMSEncoding._UCS2, new byte[] { 0, 3, 0x5A, 2, i }, text); }
+    }
+
+    [Fact]
+    public void PartsOutOfOrderAreJoinedInOrder()
+    {
+        string p1 = string.Concat(Enumerable.Repeat("Görüşürüz, ", 7)).Substring(0, 67), p2 = p1.Substring(1).ToUpper();
+        int before = onPc(p1 + p2);
+        Part part = new Part { PhoneNumber = own, ServiceCenterNumber = Settings1.Default.smsC };
+        SmsSender sender = field<SmsSender>(m, "sender");
+        SmsSender.smsSendingMethod = SmsSender.concatSMS = true; // as sendSms sets them for a long text
+        bounded(() =>
+        {
+            sender.SendSMSwithATCommandsInPduMode(part.Of(2, p2), false, (part.ServiceCenterNumber.Length + 1) / 2 * 2);
+            sender.SendSMSwithATCommandsInPduMode(part.Of(1, p1), false, (part.ServiceCenterNumber.Length + 1) / 2 * 2);
+        }, "send the parts");
+        SmsSender.smsSendingMethod = SmsSender.concatSMS = false;
+        waitFor(() => onPc(p1 + p2) == before + 1, "joined message on the PC list");
+    }
+
     // With AT+CMEE=0 the modem answers the rejected PDU (no SMS centre) with a bare ERROR.
     [Fact]
     public void BareErrorEndsTheSend()

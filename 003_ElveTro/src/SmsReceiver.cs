@@ -11,6 +11,7 @@ namespace ElveTro
         bool waitingForText;
         bool gettingconcatsms;
         static Hashtable concatMsgArray = new Hashtable();
+        static Hashtable concatMsgParts = new Hashtable(); // the part texts of each message in concatMsgArray, by part number
          Connection b;
          SmsManager manager;
          SmsH s;
@@ -85,17 +86,22 @@ namespace ElveTro
                                         if (concatMsgArray.ContainsKey(s.referenceNo)) //we store all message parts in concatMsgArray in which key is reference number
                                         {
                                             SmsH tempOb = (SmsH)concatMsgArray[s.referenceNo];
-                                            tempOb.text = tempOb.text + s.text;
-                                            
+                                            if (((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] == null)
+                                                tempOb.messageCount++; // count of parts received
+                                            ((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] = s.text;
+                                            tempOb.text = String.Concat((string[])concatMsgParts[s.referenceNo]); // parts in their sequence order, whatever order they arrive in
                                         }
                                         else  // if we don not have this message part we add the new
                                         {
                                             SmsH newOb = new SmsH(s.ind, s.date, s.no, s.statu, s.text);
                                             newOb.statu = SmsStatusCodes.REC_UNREAD;
+                                            newOb.messageCount = 1;
                                             concatMsgArray.Add(s.referenceNo, newOb);
+                                            concatMsgParts[s.referenceNo] = new string[sms.UserDataHeader[3]];
+                                            ((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] = s.text;
                                         }
 
-                                        s.lastPart = (sms.UserDataHeader[3] == sms.UserDataHeader[4]);  // if we have see part 5 of 6 this is last part
+                                        s.lastPart = (((SmsH)concatMsgArray[s.referenceNo]).messageCount == sms.UserDataHeader[3]);  // if we have all 6 parts of 6, whichever came last, this is last part
                                         s.messageCount = sms.UserDataHeader[3]; // get count of message parts
                                         gettingconcatsms = true;
 
@@ -163,7 +169,7 @@ namespace ElveTro
                             SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                             if (s.unicodeEncoded == true)
                             {
-                                if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount) // if we have all the parts we save the message
+                                if (temp.messageCount == s.messageCount) // if we have all the parts we save the message
                                 {
                                     manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                     concatMsgArray.Remove(s.referenceNo);
@@ -175,7 +181,7 @@ namespace ElveTro
                             }
                             else
                             {
-                                if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                if (temp.messageCount == s.messageCount)
                                 {
                                     manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                     concatMsgArray.Remove(s.referenceNo);
@@ -213,7 +219,7 @@ namespace ElveTro
                                 SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                                 if (s.unicodeEncoded == true)
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -225,7 +231,7 @@ namespace ElveTro
                                 }
                                 else
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -249,7 +255,7 @@ namespace ElveTro
                                 SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                                 if (s.unicodeEncoded == true)
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -261,7 +267,7 @@ namespace ElveTro
                                 }
                                 else
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -293,7 +299,7 @@ namespace ElveTro
                                 SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                                 if (s.unicodeEncoded == true)
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -305,7 +311,7 @@ namespace ElveTro
                                 }
                                 else
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
