@@ -15,7 +15,7 @@ namespace ElveTro
          Connection b;
          SmsManager manager;
          SmsH s;
-         bool waitingForReply;
+         volatile bool waitingForReply;
          public static int tempIndex = 0;
          int messageIndexInMemory = -1;
 
@@ -46,9 +46,11 @@ namespace ElveTro
             b.komutGonder("AT+CMGF=0");
             waitingForReply = true;
             b.komutGonder("AT+CPMS?");
-            while (waitingForReply)
+            int counter = 0;
+            while (waitingForReply && counter < 250)
             {
                 System.Threading.Thread.Sleep(300);
+                counter++;
             }
             b.komutGonder("AT+CMGL=4");
         }
@@ -137,6 +139,7 @@ namespace ElveTro
                     catch (Exception e)
                     {
                         s.text = c;
+                        s.concatsms = false;
                     }
                 }
                 else // this is a non PDU message because the command length is less than 3
