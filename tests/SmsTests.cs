@@ -179,6 +179,93 @@ public class SmsTests : IDisposable
         }
     }
 
+    // Three messages and their reports come in while a send holds the reads back: a report waiting
+    // for its turn must not block the notices behind it, and each message is read from its own index.
+    [Fact]
+    public void MessagesAndReportsArrivingDuringASendAreEachRead()
+    {
+        bool old = Settings1.Default.smsReport;
+        Settings1.Default.smsReport = true;
+        try
+        {
+            string[] texts = { "Birinci not", "Ikinci not", "Ucuncu not" };
+            int reports = onPc(Program.staticStrings[73]);
+            foreach (string t in texts)
+                Assert.InRange(send(t, false), 0, 255);
+            SmsSender.smsSendingMethod = true; // another send in progress until every notice is in
+            Thread.Sleep(8000);
+            SmsSender.smsSendingMethod = false;
+            waitFor(() => onPc(Program.staticStrings[73]) == reports + 3, "three reports");
+            waitFor(() => texts.All(t => onPc(t) == 1), "each message once on the PC list");
+        }
+        finally
+        {
+            Settings1.Default.smsReport = old;
+        }
+    }
+
+    // With simStore a new message stays on the SIM; a later listing must still list by index and status.
+    [Fact]
+    public void ListingAfterASimStoredNewMessage()
+    {
+        bool old = Settings1.Default.simStore;
+        Settings1.Default.simStore = true;
+        try
+        {
+            Assert.InRange(send("SIMde kalsin", false), 0, 255);
+            waitFor(() => m.simMessages.Any(x => x.text == "SIMde kalsin"), "new message on the SIM list");
+            bounded(m.updateList, "AT+CPMS?");
+            waitFor(() => m.simMessages.Count == 4, "AT+CMGL");
+            Assert.Equal(new[] { 1, 2, 3, 4 }, m.simMessages.Select(x => x.ind));
+            Assert.Equal(SmsStatusCodes.REC_READ, m.simMessages[0].statu);
+        }
+        finally
+        {
+            Settings1.Default.simStore = old;
+        }
+    }
+
+    // A phone's long Unicode message: 67 characters a part, the last part coming first.
+    class Part : SMSPDULib.SMS
+    {
+        public string Of(byte i, string text) { return compose(SMSEncoding._UCS2, new byte[] { 0, 3, 0x5A, 2, i }, text); }
+    }
+
+    [Fact]
+    public void PartsOutOfOrderAreJoinedInOrder()
+    {
+        string p1 = string.Concat(Enumerable.Repeat("Görüşürüz, ", 7)).Substring(0, 67), p2 = p1.Substring(1).ToUpper();
+        int before = onPc(p1 + p2);
+        Part part = new Part { PhoneNumber = own, ServiceCenterNumber = Settings1.Default.smsC };
+        SmsSender sender = field<SmsSender>(m, "sender");
+        SmsSender.smsSendingMethod = SmsSender.concatSMS = true; // as sendSms sets them for a long text
+        bounded(() =>
+        {
+            sender.SendSMSwithATCommandsInPduMode(part.Of(2, p2), false, (part.ServiceCenterNumber.Length + 1) / 2 * 2);
+            sender.SendSMSwithATCommandsInPduMode(part.Of(1, p1), false, (part.ServiceCenterNumber.Length + 1) / 2 * 2);
+        }, "send the parts");
+        SmsSender.smsSendingMethod = SmsSender.concatSMS = false;
+        waitFor(() => onPc(p1 + p2) == before + 1, "joined message on the PC list");
+    }
+
+    // With AT+CMEE=0 the modem answers the rejected PDU (no SMS centre) with a bare ERROR.
+    [Fact]
+    public void BareErrorEndsTheSend()
+    {
+        string old = Settings1.Default.smsC;
+        Settings1.Default.smsC = "";
+        c.komutGonder("AT+CMEE=0");
+        try
+        {
+            Assert.Equal(-1, send("Merkezsiz", false));
+            Assert.Equal(-1, send("Merkezsiz", true));
+        }
+        finally
+        {
+            Settings1.Default.smsC = old;
+        }
+    }
+
     static T field<T>(object o, string name)
     {
         return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);

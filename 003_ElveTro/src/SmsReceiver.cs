@@ -11,10 +11,11 @@ namespace ElveTro
         bool waitingForText;
         bool gettingconcatsms;
         static Hashtable concatMsgArray = new Hashtable();
+        static Hashtable concatMsgParts = new Hashtable(); // the part texts of each message in concatMsgArray, by part number
          Connection b;
          SmsManager manager;
          SmsH s;
-         bool waitingForReply;
+         volatile bool waitingForReply;
          public static int tempIndex = 0;
          int messageIndexInMemory = -1;
 
@@ -25,6 +26,7 @@ namespace ElveTro
         bool gettingReport;
 
         public static bool receiving = false;
+        static object receivingLock = new object(); // lets one reading thread at a time see receiving cleared and set it
 
         public Thread irregularSMS;
 
@@ -44,9 +46,11 @@ namespace ElveTro
             b.komutGonder("AT+CMGF=0");
             waitingForReply = true;
             b.komutGonder("AT+CPMS?");
-            while (waitingForReply)
+            int counter = 0;
+            while (waitingForReply && counter < 250)
             {
                 System.Threading.Thread.Sleep(300);
+                counter++;
             }
             b.komutGonder("AT+CMGL=4");
         }
@@ -84,17 +88,22 @@ namespace ElveTro
                                         if (concatMsgArray.ContainsKey(s.referenceNo)) //we store all message parts in concatMsgArray in which key is reference number
                                         {
                                             SmsH tempOb = (SmsH)concatMsgArray[s.referenceNo];
-                                            tempOb.text = tempOb.text + s.text;
-                                            
+                                            if (((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] == null)
+                                                tempOb.messageCount++; // count of parts received
+                                            ((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] = s.text;
+                                            tempOb.text = String.Concat((string[])concatMsgParts[s.referenceNo]); // parts in their sequence order, whatever order they arrive in
                                         }
                                         else  // if we don not have this message part we add the new
                                         {
                                             SmsH newOb = new SmsH(s.ind, s.date, s.no, s.statu, s.text);
                                             newOb.statu = SmsStatusCodes.REC_UNREAD;
+                                            newOb.messageCount = 1;
                                             concatMsgArray.Add(s.referenceNo, newOb);
+                                            concatMsgParts[s.referenceNo] = new string[sms.UserDataHeader[3]];
+                                            ((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] = s.text;
                                         }
 
-                                        s.lastPart = (sms.UserDataHeader[3] == sms.UserDataHeader[4]);  // if we have see part 5 of 6 this is last part
+                                        s.lastPart = (((SmsH)concatMsgArray[s.referenceNo]).messageCount == sms.UserDataHeader[3]);  // if we have all 6 parts of 6, whichever came last, this is last part
                                         s.messageCount = sms.UserDataHeader[3]; // get count of message parts
                                         gettingconcatsms = true;
 
@@ -130,6 +139,7 @@ namespace ElveTro
                     catch (Exception e)
                     {
                         s.text = c;
+                        s.concatsms = false;
                     }
                 }
                 else // this is a non PDU message because the command length is less than 3
@@ -162,7 +172,7 @@ namespace ElveTro
                             SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                             if (s.unicodeEncoded == true)
                             {
-                                if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount) // if we have all the parts we save the message
+                                if (temp.messageCount == s.messageCount) // if we have all the parts we save the message
                                 {
                                     manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                     concatMsgArray.Remove(s.referenceNo);
@@ -174,7 +184,7 @@ namespace ElveTro
                             }
                             else
                             {
-                                if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                if (temp.messageCount == s.messageCount)
                                 {
                                     manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                     concatMsgArray.Remove(s.referenceNo);
@@ -197,7 +207,7 @@ namespace ElveTro
 
                 else //gettin new message
                 {
-                    s.ind = newMessageIndex;
+                    s.ind = toBeDeleted;
                     s.statu = SmsStatusCodes.REC_UNREAD;
                     if (Settings1.Default.simStore)
                     {
@@ -212,7 +222,7 @@ namespace ElveTro
                                 SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                                 if (s.unicodeEncoded == true)
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -224,7 +234,7 @@ namespace ElveTro
                                 }
                                 else
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -248,7 +258,7 @@ namespace ElveTro
                                 SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                                 if (s.unicodeEncoded == true)
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -260,7 +270,7 @@ namespace ElveTro
                                 }
                                 else
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -292,7 +302,7 @@ namespace ElveTro
                                 SmsH temp = (SmsH)concatMsgArray[s.referenceNo];
                                 if (s.unicodeEncoded == true)
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 66.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -304,7 +314,7 @@ namespace ElveTro
                                 }
                                 else
                                 {
-                                    if (Math.Ceiling((temp.text.Length / 153.0)) == s.messageCount)
+                                    if (temp.messageCount == s.messageCount)
                                     {
                                         manager.addMessageToPcList((SmsH)concatMsgArray[s.referenceNo]);
                                         concatMsgArray.Remove(s.referenceNo);
@@ -323,8 +333,8 @@ namespace ElveTro
                         {
                             SmsManager.unreadMessageExists = true;
                         }
-                        gettingNewMessage = false;
                     }
+                    gettingNewMessage = false;
                 }
                     
                 waitingForText = false;
@@ -446,21 +456,21 @@ namespace ElveTro
         private void getNewMessageFromStatu(int index)
         {
             tempIndex = index;
-            irregularSMS = new Thread(new ThreadStart(startGettingStatu));
+            irregularSMS = new Thread(() => startGettingStatu(index));
             irregularSMS.Start();
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
-        private void startGettingStatu()
+        private void startGettingStatu(int tempIndex2)
         {
-
-            while (receiving)
+            lock (receivingLock)
             {
-                System.Threading.Thread.Sleep(2000);
-            }
+                while (receiving)
+                {
+                    System.Threading.Thread.Sleep(2000);
+                }
 
-            receiving = true;
-            int tempIndex2 = tempIndex;
+                receiving = true;
+            }
             while (SmsSender.smsSendingMethod)
             {
                 System.Threading.Thread.Sleep(1000);
@@ -480,22 +490,23 @@ namespace ElveTro
         private void getNewMessageFromModem(int newMessageIndex)
         {
             this.newMessageIndex = newMessageIndex;
-            irregularSMS = new Thread(new ThreadStart(startGettingModem));
+            irregularSMS = new Thread(() => startGettingModem(newMessageIndex));
             irregularSMS.Start();
             
         }
 
-        private void startGettingModem()
+        private void startGettingModem(int tempIndex2)
         {
-            
-            while (receiving) // if modem is receiving another command we will wait until it finishes
+            lock (receivingLock)
             {
-                Thread.Sleep(1500);
+                while (receiving) // if modem is receiving another command we will wait until it finishes
+                {
+                    Thread.Sleep(1500);
+                }
+                receiving = true;
             }
-            receiving = true;
 
-            tempIndex = newMessageIndex;
-            int tempIndex2 = tempIndex;
+            tempIndex = tempIndex2;
             while (SmsSender.smsSendingMethod) // if modem is sending a message we will wait until it finishes
             {
                 System.Threading.Thread.Sleep(1000);
@@ -513,18 +524,20 @@ namespace ElveTro
         public void getNewMessageFromSim(int index)
         {
             newMessageIndex = index;
-            irregularSMS = new Thread(new ThreadStart(startGettingSIM));
+            irregularSMS = new Thread(() => startGettingSIM(index));
             irregularSMS.Start();
         }
 
-        private void startGettingSIM()
+        private void startGettingSIM(int tempIndex2)
         {
-            while (receiving)
+            lock (receivingLock)
             {
-                System.Threading.Thread.Sleep(500);
+                while (receiving)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+                receiving = true;
             }
-            receiving = true;
-            int tempIndex2 = newMessageIndex;
             while (SmsSender.smsSendingMethod)
             {
                 System.Threading.Thread.Sleep(1000);
