@@ -113,7 +113,8 @@ namespace ElveTro
 
         /// <summary>
         /// Sends the text to each recipient in turn. A message reference is one octet, so a
-        /// result found in the error table is the modem's error code for that recipient.
+        /// result found in the error table is the modem's error code for that recipient; -1 is
+        /// reported as an unknown error.
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
@@ -124,6 +125,9 @@ namespace ElveTro
                 smsNumber = numbers.Length - i;
                 string no = numbers[i].Trim();
                 int result = manager.sendMessage(no, textBox2.Text, Settings1.Default.simStore);
+                // -1: the modem gave a bare error or no answer
+                if (result == -1)
+                    result = (int)ErrorCodes.sonuclar.UNKNOWN_ERROR;
                 if (codes.statu.ContainsKey(result))
                 {
                     MyDialogBox.ShowBox(Program.staticStrings[84] + " (" + no + "): " + codes.statu[result], 1);

@@ -174,8 +174,8 @@ namespace ElveTro
                                 }
                                 sendNextConcat = false;
                                 SendSMSwithATCommandsInPduMode(str, storeInSim, notIncludedinPduLength);
-                                // This relies on a reply for each part; it waits with no timeout
-                                // while neither a reference nor an error has arrived.
+                                // This relies on a reply for each part; it waits while neither a
+                                // reference nor an error (or the send's own timeout) has arrived.
                                 while (!errorFlag && sonuc == -1)
                                 {
                                     System.Threading.Thread.Sleep(100);
@@ -233,8 +233,8 @@ namespace ElveTro
                     }
                 }
 
-                // Final wait for the reference or error of the last command sent. It has no
-                // timeout.
+                // Final wait for the reference or error of the last command sent; a send that
+                // timed out has set errorFlag.
                 while (!errorFlag && sonuc == -1)
                 {
                     System.Threading.Thread.Sleep(100);
