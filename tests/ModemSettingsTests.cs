@@ -96,6 +96,30 @@ public class ModemSettingsTests
         }
     }
 
+    // The reader is not started, so the modem seems silent: the PIN waits end with CARD_NEEDED
+    // (~16 s), the lock query with the old value (~20 s), the registration query with -1 (~10 s).
+    [Fact]
+    public void SilentModemEndsEveryWait()
+    {
+        using (ModemSim sim = new ModemSim("huawei"))
+        {
+            Connection c = new Connection(sim.Port);
+            AuthenticationManager a1 = new AuthenticationManager(c), a2 = new AuthenticationManager(c), a3 = new AuthenticationManager(c);
+            OperatorManager op = new OperatorManager(c);
+            try
+            {
+                Func<object>[] calls = { () => a1.enterPin("1234"), () => a2.unLockPin("12345678", "1111"), () => a3.getCLCKState(), () => op.checkRegStatus() };
+                object[] r = new object[calls.Length];
+                Thread[] t = calls.Select((f, i) => new Thread(() => r[i] = f()) { IsBackground = true }).ToArray();
+                foreach (Thread x in t)
+                    x.Start();
+                Assert.True(t.All(x => x.Join(40000)), "a wait did not end");
+                Assert.Equal(new object[] { AuthCodes.CARD_NEEDED, AuthCodes.CARD_NEEDED, false, -1 }, r);
+            }
+            finally { c.close(); }
+        }
+    }
+
     [Fact]
     public void ZteOperatorListFormatDropsNamelessEntry()
     {

@@ -43,15 +43,21 @@ namespace ElveTro
         /// <returns>whether lock on sim card is active</returns>
         public Boolean getCLCKState()
         {
-            // This wait has no timeout. Only a reply containing "CLCK: 0" or "CLCK: 1", or another
-            // recognised marker, releases it. lockOpen keeps its previous value if a different
-            // marker ends the wait.
+            // A reply containing "CLCK: 0" or "CLCK: 1", or another recognised marker, releases
+            // this wait; without one it gives up after 200 polls of 100 ms. lockOpen keeps its
+            // previous value if a different marker ends the wait or none comes.
             waiting = true;
             connection.komutGonder("AT+CLCK=\"SC\",2");
             Thread.Sleep(500);
+            int i = 0;
             while (waiting)
             {
+                if (i == 200)
+                {
+                    break;
+                }
                 Thread.Sleep(100);
+                i++;
             }
             return lockOpen;
         }
@@ -109,15 +115,12 @@ namespace ElveTro
             waiting = true;
             connection.komutGonder("AT+CPIN=" + pin);
             Thread.Sleep(500);
-            // If no reply arrived within 500 ms, the state is queried explicitly. The loop below
-            // has no limit, so it relies on some matching reply or on getPinStatus timing out,
-            // which clears nothing but returns.
+            // If no reply arrived within 500 ms, the state is queried explicitly. getPinStatus
+            // returns only once a matching reply or its own timeout has cleared waiting.
             if (waiting)
             {
                 getPinStatus();
             }
-            // This wait is unbounded. If getPinStatus gave up without a matching reply, waiting is
-            // still true and this loop never ends.
             while (waiting)
             {
                 Thread.Sleep(100);
@@ -230,6 +233,7 @@ namespace ElveTro
                     else
                     {
                         status = AuthCodes.CARD_NEEDED;
+                        waiting = false;
                         break;
                     }
 
@@ -257,7 +261,6 @@ namespace ElveTro
             // The state query runs right after the PUK command, so the returned status reflects
             // whichever recognised reply comes first.
             getPinStatus();
-            // This wait is unbounded, in the same way as in enterPin.
             while (waiting)
             {
                 Thread.Sleep(100);

@@ -62,9 +62,9 @@ namespace ElveTro {
         // network registration status'i istener, +CREG cevabını bekler.
         public int checkRegStatus() {
             // This keeps looping until a +CREG reply sets the field. The query is resent on every
-            // fourth 200 ms wait.
+            // fourth 200 ms wait. After 50 waits (about 10 s) it gives up and returns -1.
             int x = 1; registrationStatus = -1; b.komutGonder("AT+CREG?");
-            while (registrationStatus == -1) {
+            while (registrationStatus == -1 && x != 50) {
                 Thread.Sleep(200); if (x % 4 == 0)
                     b.komutGonder("AT+CREG?"); x++;
             }
