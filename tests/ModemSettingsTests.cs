@@ -63,7 +63,6 @@ public class ModemSettingsTests
         }
     }
 
-    // parseCurrent raises currentReady a moment before it sets the name, so the name is awaited.
     [Fact]
     public void OperatorListSelectionAndAutomaticOnHuawei()
     {
@@ -81,11 +80,11 @@ public class ModemSettingsTests
                              list.Select(n => n.definer + " " + n.longName + " " + n.shortName + " " + n.status));
                 Assert.Equal(1, within(30, () => op.selectOperator(list[0])));
                 Assert.Equal(5, within(30, () => op.selectOperator(list[1])));
-                within(20, op.retrieveCurrentOperator);
-                until(() => op.currentOperatorName == "VODAFONE TR", 5);
+                Assert.Equal("VODAFONE TR", within(20, op.retrieveCurrentOperator));
                 Assert.Equal(3, within(30, () => op.selectOperator(list[2])));
-                within(20, op.retrieveCurrentOperator);
-                until(() => op.currentOperatorName == "VODAFONE TR", 5);
+                // the current-operator query is sent once, so no second reply is taken for a list
+                Assert.Equal(3, op.networkProviders.Count);
+                Assert.Equal("VODAFONE TR", within(20, op.retrieveCurrentOperator));
 
                 op.automaticSelectionOn();
                 Assert.True(op.retOp.Join(20000));

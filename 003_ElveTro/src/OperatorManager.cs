@@ -42,7 +42,7 @@ namespace ElveTro {
             // the current operator rather than as a list.
             currentReady = false;
             b.komutGonder("AT+COPS?");
-            int z = 0;
+            int z = 1;
             // The query is resent every 100 passes (about 10 s). The loop gives up after 500
             // passes (about 50 s) and returns whatever name is stored, even if no reply came.
             do {
@@ -161,7 +161,6 @@ namespace ElveTro {
             if (s.IndexOf(',') != -1) {
                 String[] s3 = s.Split(new Char[] { ',' });
                 try {
-                    currentReady = true;
                     // A numeric third field means an operator code. Only one code is mapped to a
                     // name; other numbers leave the old name. A non-numeric field becomes the name
                     // itself.
@@ -173,6 +172,7 @@ namespace ElveTro {
                     if (rssi == 99)
                         rssi = 6;
                 }
+                currentReady = true;
             } else {
                 // A reply without a comma carries no operator, so the query is repeated after 1 s.
                 Thread.Sleep(1000);
