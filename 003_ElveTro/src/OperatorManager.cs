@@ -162,11 +162,13 @@ namespace ElveTro {
                 String[] s3 = s.Split(new Char[] { ',' });
                 try {
                     // A numeric third field means an operator code. Only one code is mapped to a
-                    // name; other numbers leave the old name. A non-numeric field becomes the name
-                    // itself.
+                    // name; other numbers become the name as they are. A non-numeric field becomes
+                    // the name itself.
                     int p = int.Parse(s3[2].Replace("\"", ""));
                     if (p == 28601)
                         currentOperatorName = "TR TCELL";
+                    else
+                        currentOperatorName = s3[2];
                 } catch (Exception) {
                     currentOperatorName = s3[2];
                     if (rssi == 99)
