@@ -96,6 +96,19 @@ public class Form1Tests
         f.Invoke((MethodInvoker)f.Close);
     }
 
+    // a missing port: the connection fails, and Connect says so and can be tried again
+    [Fact]
+    public void ConnectToAMissingPortSaysItCouldNotBeOpened()
+    {
+        Assert.ThrowsAny<IOException>(() => new Connection(Path.Combine(Path.GetTempPath(), "COM9")));
+        Form1 f = show();
+        f.Invoke((MethodInvoker)delegate { field<ListBox>(f, "listBox1").SelectedIndex = 0; field<Button>(f, "button1").PerformClick(); });
+        answer(23);
+        until(() => (bool)f.Invoke((Func<bool>)(() => field<Button>(f, "button1").Enabled)), 5);
+        Assert.Null(f.c);
+        f.Invoke((MethodInvoker)f.Close);
+    }
+
     // The SetupAPI stand-in reads its table once per process, so the check runs in a child test
     // run whose table has no "Ports" class.
     [Fact]

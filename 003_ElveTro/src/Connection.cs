@@ -22,6 +22,7 @@ namespace ElveTro
             catch (Exception e)
             {
                Program.writeLog(e.Message);
+               throw;
             }
         }
 

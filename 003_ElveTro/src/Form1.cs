@@ -279,8 +279,12 @@ namespace ElveTro
         private void connectModem()
         {
             string definition = ports[listBox1SelectedIndex];
-            Connection con = new Connection(poManager.comPorts[listBox1SelectedIndex]);
-            if (con.receiver == null)
+            Connection con;
+            try
+            {
+                con = new Connection(poManager.comPorts[listBox1SelectedIndex]);
+            }
+            catch (Exception)
             {
                 ask(23, 1);
                 ui(delegate { button1.Enabled = true; });
