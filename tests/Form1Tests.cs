@@ -94,6 +94,16 @@ public class Form1Tests
         Assert.Equal(new[] { "HUAWEI Mobile Connect - 3G PC UI Interface (COM5)", "ZTE NMEA Device (COM6)" }, ports(f));
         Assert.Equal(new[] { "COM5", "COM6" }, f.poManager.comPorts);
         f.Invoke((MethodInvoker)f.Close);
+        // a blank line in the modem list matches no port
+        string list = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "modems.txt"), saved = File.ReadAllText(list);
+        File.WriteAllText(list, saved + "\n");
+        try
+        {
+            PortsManager pm = new PortsManager();
+            pm.getAvailablePorts();
+            Assert.Equal(new[] { "COM5", "COM6" }, pm.comPorts);
+        }
+        finally { File.WriteAllText(list, saved); }
     }
 
     // a missing port: the connection fails, and Connect says so and can be tried again

@@ -63,11 +63,12 @@ namespace ElveTro
 
                         foreach (string port in availableModems)
                         {
-                            if (sb.ToString().IndexOf(port) != -1)
+                            if (port.Length > 0 && sb.ToString().IndexOf(port) != -1 && sb.ToString().IndexOf("COM") != -1)
                             {
 
                                 comPortDefinitions.Add(sb.ToString());
                                 comPorts.Add(sb.ToString().Substring(sb.ToString().IndexOf("COM"), sb.ToString().Length - sb.ToString().IndexOf("COM") - 1));
+                                break;
                             }
                         }
                     }
