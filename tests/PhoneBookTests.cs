@@ -120,6 +120,11 @@ public class PhoneBookTests
                              read(pb, 3));
                 pb.addNewEntryToSim("Ayşe Çelik", "05001112233");
                 Assert.Equal("4 05001112233 129 Ayse Celik", read(pb, 4)[3]);
+                // a SIM of 4 locations is full: adding leaves it as it is
+                pb.receivedCommand("+CPBW: (1-4),40,(128-255),20");
+                read(pb, 4);
+                pb.addNewEntryToSim("Can Er", "05009998877");
+                Assert.Equal(4, pb.simPhoneBook.Count);
             }
             finally { c.stopListening(); c.close(); Ui.Close(f); }
         }
