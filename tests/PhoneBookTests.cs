@@ -144,8 +144,10 @@ public class PhoneBookTests
             try
             {
                 PhoneBookManager pb = new PhoneBookManager(c, false, "", null);
-                Assert.Equal(4, pb.addPcEntry(new PhoneBookEntry(0, "0504", "129", "Zeynep")));
+                Assert.Equal(4, pb.addPcEntry(new PhoneBookEntry(0, "0504", "129", "Berk")));
+                // Berk sorts before entries of smaller ids, which keep theirs
                 pb.deleteFromPc(4);
+                Assert.Equal(new[] { "1 0501 Ahmet", "2 0502 Can", "3 0503 Deniz" }, pc(pb));
                 pb.deleteFromPc(new[] { 1, 3 });
                 Assert.Equal(new[] { "1 0502 Can" }, pc(pb));
                 pb.saveInstance();

@@ -451,8 +451,8 @@ namespace ElveTro
                     j++;
                 }
             }
-            // The ids are sorted ascending before renumbering. For example, with ids 1..5,
-            // deleting {2,4} leaves 1,3,5. Id 2 shifts 3→2 and 5→4, then id 4 shifts 4→3, giving
+            // The ids are sorted descending before renumbering. For example, with ids 1..5,
+            // deleting {2,4} leaves 1,3,5. Id 4 shifts 5→4, then id 2 shifts 3→2 and 4→3, giving
             // 1,2,3.
             Program.bubble_sort(ids);
             //Kalan girdilerin idleri değiştiriliyor
@@ -471,24 +471,19 @@ namespace ElveTro
         {
             int i = 0;
             int j = 0;
-            bool flag=false;
-            // Entries that come after the match in the current list order, which is by name, get
-            // their id decremented.
+            // Entries with a larger id than the deleted one get their id decremented, wherever
+            // they are in the list order, which is by name.
             foreach (PhoneBookEntry pbe in pcPhoneBook)
             {
-                if (flag)
+                if (pbe.id > id)
                 {
                     pbe.id--;
                 }
-                else
+                else if (pbe.id == id)
                 {
-                    if (pbe.id == id)
-                    {
-                        j = i;
-                        flag = true;
-                    }
-                    i++;
+                    j = i;
                 }
+                i++;
             }
             pcPhoneBook.RemoveAt(j);
         }
