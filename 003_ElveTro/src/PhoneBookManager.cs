@@ -410,6 +410,7 @@ namespace ElveTro
             return temp.id;
         }
         /*Girdiyi sim listesine ekle*/
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void addSimEntryToList(PhoneBookEntry pbe)
         {
             PhoneBookEntry temp = new PhoneBookEntry(pbe.id, pbe.number, pbe.type, pbe.name);
@@ -417,6 +418,7 @@ namespace ElveTro
             simPhoneBook.Sort(delegate(PhoneBookEntry li1, PhoneBookEntry li2) { return li1.name.CompareTo(li2.name) == -1 ? -1 : li1.name.CompareTo(li2.name); });
         }
         /*SIM rehberinden silme*/
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void deleteFromSim(int id)
         {
             int i = 0;
