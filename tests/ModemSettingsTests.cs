@@ -70,9 +70,18 @@ public class ModemSettingsTests
         {
             Connection c = new Connection(sim.Port);
             OperatorManager op = new HuaweiOperatorManager(c);
+            AuthenticationManager auth = new AuthenticationManager(c);
             c.startListening();
             try
             {
+                // before the PIN the modem is not registered ("+COPS: 0"): the query is repeated
+                // while the reader goes on, so the PIN is answered and then the operator
+                Thread q = new Thread(() => op.retrieveCurrentOperator()) { IsBackground = true };
+                q.Start();
+                Thread.Sleep(1500);
+                Assert.Equal(AuthCodes.READY, within(10, () => auth.enterPin("1234")));
+                Assert.True(q.Join(10000));
+                Assert.Equal("TURKCELL", op.currentOperatorName);
                 op.retrieveOperatorList();
                 until(() => op.refreshed, 10);
                 NetworkProvider[] list = op.networkProviders.ToArray();

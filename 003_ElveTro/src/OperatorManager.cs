@@ -178,7 +178,7 @@ namespace ElveTro {
             } else {
                 // A reply without a comma carries no operator, so the query is repeated after 1 s.
                 Thread.Sleep(1000);
-                retrieveCurrentOperator();
+                b.komutGonder("AT+COPS?");
             }
         }
 

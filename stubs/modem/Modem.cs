@@ -111,7 +111,7 @@ class Modem
                     break;
                 case "AT+CSQ": send("+CSQ: 17,99"); break;
                 case "AT+CREG?": send("+CREG: 0," + creg); break;
-                case "AT+COPS?": send("+COPS: " + manual + ",0,\"" + ops[cur][1] + "\",2"); break;
+                case "AT+COPS?": send(ready ? "+COPS: " + manual + ",0,\"" + ops[cur][1] + "\",2" : "+COPS: 0"); break;
                 case "AT+COPS":
                     if (v == "?")
                         send("+COPS: " + string.Join(",", ops.Select(o => "(" + (o == ops[cur] ? 2 : o[3] == "3" ? 3 : 1)
