@@ -94,6 +94,29 @@ public class Form1Tests
         Assert.Equal(new[] { "HUAWEI Mobile Connect - 3G PC UI Interface (COM5)", "ZTE NMEA Device (COM6)" }, ports(f));
         Assert.Equal(new[] { "COM5", "COM6" }, f.poManager.comPorts);
         f.Invoke((MethodInvoker)f.Close);
+        // a blank line in the modem list matches no port
+        string list = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "modems.txt"), saved = File.ReadAllText(list);
+        File.WriteAllText(list, saved + "\n");
+        try
+        {
+            PortsManager pm = new PortsManager();
+            pm.getAvailablePorts();
+            Assert.Equal(new[] { "COM5", "COM6" }, pm.comPorts);
+        }
+        finally { File.WriteAllText(list, saved); }
+    }
+
+    // a missing port: the connection fails, and Connect says so and can be tried again
+    [Fact]
+    public void ConnectToAMissingPortSaysItCouldNotBeOpened()
+    {
+        Assert.ThrowsAny<IOException>(() => new Connection(Path.Combine(Path.GetTempPath(), "COM9")));
+        Form1 f = show();
+        f.Invoke((MethodInvoker)delegate { field<ListBox>(f, "listBox1").SelectedIndex = 0; field<Button>(f, "button1").PerformClick(); });
+        answer(23);
+        until(() => (bool)f.Invoke((Func<bool>)(() => field<Button>(f, "button1").Enabled)), 5);
+        Assert.Null(f.c);
+        f.Invoke((MethodInvoker)f.Close);
     }
 
     // The SetupAPI stand-in reads its table once per process, so the check runs in a child test

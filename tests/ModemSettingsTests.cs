@@ -63,7 +63,6 @@ public class ModemSettingsTests
         }
     }
 
-    // parseCurrent raises currentReady a moment before it sets the name, so the name is awaited.
     [Fact]
     public void OperatorListSelectionAndAutomaticOnHuawei()
     {
@@ -71,9 +70,18 @@ public class ModemSettingsTests
         {
             Connection c = new Connection(sim.Port);
             OperatorManager op = new HuaweiOperatorManager(c);
+            AuthenticationManager auth = new AuthenticationManager(c);
             c.startListening();
             try
             {
+                // before the PIN the modem is not registered ("+COPS: 0"): the query is repeated
+                // while the reader goes on, so the PIN is answered and then the operator
+                Thread q = new Thread(() => op.retrieveCurrentOperator()) { IsBackground = true };
+                q.Start();
+                Thread.Sleep(1500);
+                Assert.Equal(AuthCodes.READY, within(10, () => auth.enterPin("1234")));
+                Assert.True(q.Join(10000));
+                Assert.Equal("TURKCELL", op.currentOperatorName);
                 op.retrieveOperatorList();
                 until(() => op.refreshed, 10);
                 NetworkProvider[] list = op.networkProviders.ToArray();
@@ -81,11 +89,11 @@ public class ModemSettingsTests
                              list.Select(n => n.definer + " " + n.longName + " " + n.shortName + " " + n.status));
                 Assert.Equal(1, within(30, () => op.selectOperator(list[0])));
                 Assert.Equal(5, within(30, () => op.selectOperator(list[1])));
-                within(20, op.retrieveCurrentOperator);
-                until(() => op.currentOperatorName == "VODAFONE TR", 5);
+                Assert.Equal("VODAFONE TR", within(20, op.retrieveCurrentOperator));
                 Assert.Equal(3, within(30, () => op.selectOperator(list[2])));
-                within(20, op.retrieveCurrentOperator);
-                until(() => op.currentOperatorName == "VODAFONE TR", 5);
+                // the current-operator query is sent once, so no second reply is taken for a list
+                Assert.Equal(3, op.networkProviders.Count);
+                Assert.Equal("VODAFONE TR", within(20, op.retrieveCurrentOperator));
 
                 op.automaticSelectionOn();
                 Assert.True(op.retOp.Join(20000));
@@ -93,6 +101,30 @@ public class ModemSettingsTests
                 Assert.Equal(1, within(10, op.checkRegStatus));
             }
             finally { c.stopListening(); c.close(); }
+        }
+    }
+
+    // The reader is not started, so the modem seems silent: the PIN waits end with CARD_NEEDED
+    // (~16 s), the lock query with the old value (~20 s), the registration query with -1 (~10 s).
+    [Fact]
+    public void SilentModemEndsEveryWait()
+    {
+        using (ModemSim sim = new ModemSim("huawei"))
+        {
+            Connection c = new Connection(sim.Port);
+            AuthenticationManager a1 = new AuthenticationManager(c), a2 = new AuthenticationManager(c), a3 = new AuthenticationManager(c);
+            OperatorManager op = new OperatorManager(c);
+            try
+            {
+                Func<object>[] calls = { () => a1.enterPin("1234"), () => a2.unLockPin("12345678", "1111"), () => a3.getCLCKState(), () => op.checkRegStatus() };
+                object[] r = new object[calls.Length];
+                Thread[] t = calls.Select((f, i) => new Thread(() => r[i] = f()) { IsBackground = true }).ToArray();
+                foreach (Thread x in t)
+                    x.Start();
+                Assert.True(t.All(x => x.Join(40000)), "a wait did not end");
+                Assert.Equal(new object[] { AuthCodes.CARD_NEEDED, AuthCodes.CARD_NEEDED, false, -1 }, r);
+            }
+            finally { c.close(); }
         }
     }
 

@@ -120,6 +120,11 @@ public class PhoneBookTests
                              read(pb, 3));
                 pb.addNewEntryToSim("Ayşe Çelik", "05001112233");
                 Assert.Equal("4 05001112233 129 Ayse Celik", read(pb, 4)[3]);
+                // a SIM of 4 locations is full: adding leaves it as it is
+                pb.receivedCommand("+CPBW: (1-4),40,(128-255),20");
+                read(pb, 4);
+                pb.addNewEntryToSim("Can Er", "05009998877");
+                Assert.Equal(4, pb.simPhoneBook.Count);
             }
             finally { c.stopListening(); c.close(); Ui.Close(f); }
         }
@@ -139,8 +144,10 @@ public class PhoneBookTests
             try
             {
                 PhoneBookManager pb = new PhoneBookManager(c, false, "", null);
-                Assert.Equal(4, pb.addPcEntry(new PhoneBookEntry(0, "0504", "129", "Zeynep")));
+                Assert.Equal(4, pb.addPcEntry(new PhoneBookEntry(0, "0504", "129", "Berk")));
+                // Berk sorts before entries of smaller ids, which keep theirs
                 pb.deleteFromPc(4);
+                Assert.Equal(new[] { "1 0501 Ahmet", "2 0502 Can", "3 0503 Deniz" }, pc(pb));
                 pb.deleteFromPc(new[] { 1, 3 });
                 Assert.Equal(new[] { "1 0502 Can" }, pc(pb));
                 pb.saveInstance();

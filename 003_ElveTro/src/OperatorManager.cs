@@ -42,7 +42,7 @@ namespace ElveTro {
             // the current operator rather than as a list.
             currentReady = false;
             b.komutGonder("AT+COPS?");
-            int z = 0;
+            int z = 1;
             // The query is resent every 100 passes (about 10 s). The loop gives up after 500
             // passes (about 50 s) and returns whatever name is stored, even if no reply came.
             do {
@@ -62,9 +62,9 @@ namespace ElveTro {
         // network registration status'i istener, +CREG cevabını bekler.
         public int checkRegStatus() {
             // This keeps looping until a +CREG reply sets the field. The query is resent on every
-            // fourth 200 ms wait.
+            // fourth 200 ms wait. After 50 waits (about 10 s) it gives up and returns -1.
             int x = 1; registrationStatus = -1; b.komutGonder("AT+CREG?");
-            while (registrationStatus == -1) {
+            while (registrationStatus == -1 && x != 50) {
                 Thread.Sleep(200); if (x % 4 == 0)
                     b.komutGonder("AT+CREG?"); x++;
             }
@@ -161,22 +161,24 @@ namespace ElveTro {
             if (s.IndexOf(',') != -1) {
                 String[] s3 = s.Split(new Char[] { ',' });
                 try {
-                    currentReady = true;
                     // A numeric third field means an operator code. Only one code is mapped to a
-                    // name; other numbers leave the old name. A non-numeric field becomes the name
-                    // itself.
+                    // name; other numbers become the name as they are. A non-numeric field becomes
+                    // the name itself.
                     int p = int.Parse(s3[2].Replace("\"", ""));
                     if (p == 28601)
                         currentOperatorName = "TR TCELL";
+                    else
+                        currentOperatorName = s3[2];
                 } catch (Exception) {
                     currentOperatorName = s3[2];
                     if (rssi == 99)
                         rssi = 6;
                 }
+                currentReady = true;
             } else {
                 // A reply without a comma carries no operator, so the query is repeated after 1 s.
                 Thread.Sleep(1000);
-                retrieveCurrentOperator();
+                b.komutGonder("AT+COPS?");
             }
         }
 

@@ -324,9 +324,10 @@ namespace ElveTro
             else{
                 type = "146";
             }
-            // getUnusedKey returns -1 when no location is free, and indexing simKeys with -1
-            // throws IndexOutOfRangeException.
+            // getUnusedKey returns -1 when no location is free; then the full book is left as it is.
             id = Convert.ToString(getUnusedKey());
+            if (id == "-1")
+                return;
             simKeys[Int32.Parse(id)] = 1;
             PhoneBookEntry temp = new PhoneBookEntry(Int32.Parse(id), number, type, name);
             simPhoneBook.Add(temp);
@@ -409,6 +410,7 @@ namespace ElveTro
             return temp.id;
         }
         /*Girdiyi sim listesine ekle*/
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void addSimEntryToList(PhoneBookEntry pbe)
         {
             PhoneBookEntry temp = new PhoneBookEntry(pbe.id, pbe.number, pbe.type, pbe.name);
@@ -416,6 +418,7 @@ namespace ElveTro
             simPhoneBook.Sort(delegate(PhoneBookEntry li1, PhoneBookEntry li2) { return li1.name.CompareTo(li2.name) == -1 ? -1 : li1.name.CompareTo(li2.name); });
         }
         /*SIM rehberinden silme*/
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void deleteFromSim(int id)
         {
             int i = 0;
@@ -450,8 +453,8 @@ namespace ElveTro
                     j++;
                 }
             }
-            // The ids are sorted ascending before renumbering. For example, with ids 1..5,
-            // deleting {2,4} leaves 1,3,5. Id 2 shifts 3→2 and 5→4, then id 4 shifts 4→3, giving
+            // The ids are sorted descending before renumbering. For example, with ids 1..5,
+            // deleting {2,4} leaves 1,3,5. Id 4 shifts 5→4, then id 2 shifts 3→2 and 4→3, giving
             // 1,2,3.
             Program.bubble_sort(ids);
             //Kalan girdilerin idleri değiştiriliyor
@@ -470,24 +473,19 @@ namespace ElveTro
         {
             int i = 0;
             int j = 0;
-            bool flag=false;
-            // Entries that come after the match in the current list order, which is by name, get
-            // their id decremented.
+            // Entries with a larger id than the deleted one get their id decremented, wherever
+            // they are in the list order, which is by name.
             foreach (PhoneBookEntry pbe in pcPhoneBook)
             {
-                if (flag)
+                if (pbe.id > id)
                 {
                     pbe.id--;
                 }
-                else
+                else if (pbe.id == id)
                 {
-                    if (pbe.id == id)
-                    {
-                        j = i;
-                        flag = true;
-                    }
-                    i++;
+                    j = i;
                 }
+                i++;
             }
             pcPhoneBook.RemoveAt(j);
         }
