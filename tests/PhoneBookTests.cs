@@ -120,10 +120,15 @@ public class PhoneBookTests
                              read(pb, 3));
                 pb.addNewEntryToSim("Ayşe Çelik", "05001112233");
                 Assert.Equal("4 05001112233 129 Ayse Celik", read(pb, 4)[3]);
-                // a SIM of 4 locations is full: adding leaves it as it is
+                // a SIM of 4 locations is full: adding says so and leaves it as it is
                 pb.receivedCommand("+CPBW: (1-4),40,(128-255),20");
                 read(pb, 4);
-                pb.addNewEntryToSim("Can Er", "05009998877");
+                Thread add = new Thread(() => pb.addNewEntryToSim("Can Er", "05009998877")) { IsBackground = true };
+                add.Start();
+                MyDialogBox box = null;
+                until(() => { try { box = Application.OpenForms.OfType<MyDialogBox>().FirstOrDefault(x => !x.IsDisposed && x.Controls.OfType<Label>().Any(l => l.Text == "MEMORY FULL")); } catch (InvalidOperationException) { } return box != null; }, 10);
+                box.Invoke((MethodInvoker)box.Close);
+                Assert.True(add.Join(5000));
                 Assert.Equal(4, pb.simPhoneBook.Count);
             }
             finally { c.stopListening(); c.close(); Ui.Close(f); }

@@ -324,10 +324,14 @@ namespace ElveTro
             else{
                 type = "146";
             }
-            // getUnusedKey returns -1 when no location is free; then the full book is left as it is.
+            // getUnusedKey returns -1 when no location is free; then the full book is reported and
+            // left as it is.
             id = Convert.ToString(getUnusedKey());
             if (id == "-1")
+            {
+                MyDialogBox.ShowBox(new ErrorCodes().statu[(int)ErrorCodes.sonuclar.MEMORY_FULL], 1);
                 return;
+            }
             simKeys[Int32.Parse(id)] = 1;
             PhoneBookEntry temp = new PhoneBookEntry(Int32.Parse(id), number, type, name);
             simPhoneBook.Add(temp);
