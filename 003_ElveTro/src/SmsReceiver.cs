@@ -88,10 +88,11 @@ namespace ElveTro
                                         if (concatMsgArray.ContainsKey(s.referenceNo)) //we store all message parts in concatMsgArray in which key is reference number
                                         {
                                             SmsH tempOb = (SmsH)concatMsgArray[s.referenceNo];
-                                            if (((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] == null)
+                                            string[] parts = (string[])concatMsgParts[s.referenceNo];
+                                            if (parts[sms.UserDataHeader[4] - 1] == null)
                                                 tempOb.messageCount++; // count of parts received
-                                            ((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] = s.text;
-                                            tempOb.text = String.Concat((string[])concatMsgParts[s.referenceNo]); // parts in their sequence order, whatever order they arrive in
+                                            parts[sms.UserDataHeader[4] - 1] = s.text;
+                                            tempOb.text = String.Concat(parts); // parts in their sequence order, whatever order they arrive in
                                         }
                                         else  // if we don not have this message part we add the new
                                         {
@@ -99,8 +100,9 @@ namespace ElveTro
                                             newOb.statu = SmsStatusCodes.REC_UNREAD;
                                             newOb.messageCount = 1;
                                             concatMsgArray.Add(s.referenceNo, newOb);
-                                            concatMsgParts[s.referenceNo] = new string[sms.UserDataHeader[3]];
-                                            ((string[])concatMsgParts[s.referenceNo])[sms.UserDataHeader[4] - 1] = s.text;
+                                            string[] parts = new string[sms.UserDataHeader[3]];
+                                            concatMsgParts[s.referenceNo] = parts;
+                                            parts[sms.UserDataHeader[4] - 1] = s.text;
                                         }
 
                                         s.lastPart = (((SmsH)concatMsgArray[s.referenceNo]).messageCount == sms.UserDataHeader[3]);  // if we have all 6 parts of 6, whichever came last, this is last part
