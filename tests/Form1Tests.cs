@@ -17,12 +17,12 @@ public class Form1Tests
 
     static Form1Tests()
     {
-        Program.staticStrings = File.ReadAllLines(root + "003_ElveTro/data/en");
+        Program.staticStrings = File.ReadAllLines(root + "ElveTro/data/en");
         Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ElveTro"));
         // PortsManager and PhoneBookManager read these beside the running exe, here the test host's
         foreach (string n in new[] { "modems.txt", "pc.pbl" })
             if (!File.Exists(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), n)))
-                File.Copy(root + "003_ElveTro/data/" + n, Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), n));
+                File.Copy(root + "ElveTro/data/" + n, Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), n));
     }
 
     // starts the window; whileLoading runs while its Load may still be showing a dialog

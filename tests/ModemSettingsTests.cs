@@ -12,7 +12,7 @@ public class ModemSettingsTests
 {
     static ModemSettingsTests()
     {
-        Program.staticStrings = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_ElveTro/data/en"));
+        Program.staticStrings = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../ElveTro/data/en"));
     }
 
     class Syscfg : AtCommandListener

@@ -16,7 +16,7 @@ public class PhoneBookTests
 {
     static PhoneBookTests()
     {
-        string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_ElveTro/data/");
+        string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../ElveTro/data/");
         Program.staticStrings = File.ReadAllLines(root + "en");
         // PortsManager and PhoneBookManager read modems.txt and pc.pbl beside the running exe, here the test host's
         string exeDir = Path.GetDirectoryName(Application.ExecutablePath);

@@ -22,7 +22,7 @@ public class SmsTests : IDisposable
         // Receiver threads poll these statics; a test that stopped mid-way must not hold up this one.
         SmsReceiver.receiving = false;
         SmsSender.smsSendingMethod = false;
-        Program.staticStrings = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_ElveTro/data/en"));
+        Program.staticStrings = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../ElveTro/data/en"));
         c = new Connection(sim.Port);
         c.startListening();
         m = new SmsManager(c);

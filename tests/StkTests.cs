@@ -16,7 +16,7 @@ using Xunit;
 // its showOpForm / showTextForm / showFormI run there and their MyDialogBoxes are answered here.
 public class StkTests
 {
-    static string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_ElveTro/data/");
+    static string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../ElveTro/data/");
     static string[] mainMenu = { "Hizmetler", "Hakkında", "Kayıt", "Bakiye Sorgula", "Oyunlar", "Toplu İmza" };
 
     static StkTests()
