@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using ElveTro;
 using Xunit;
 
-// Issue 5: the main window's start - ports from the device table, the modem connect with the PIN
+// The main window's start - ports from the device table, the modem connect with the PIN
 // check (wrong PIN, PUK after three), and the status line. Form1 runs shown on a UI thread of the
 // test; its PIN dialogs are answered here.
 public class Form1Tests

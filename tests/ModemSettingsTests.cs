@@ -5,7 +5,7 @@ using System.Threading;
 using ElveTro;
 using Xunit;
 
-// Issue 6: PIN settings (AuthenticationManager), operator selection (the operator managers) and the
+// PIN settings (AuthenticationManager), operator selection (the operator managers) and the
 // Huawei network mode, against the modem stand-in. A right PIN change or lock switch is answered by a
 // bare "OK", which AuthenticationManager does not recognise: each waits its ~20 s, then asks AT+CPIN?.
 public class ModemSettingsTests

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 using ElveTro;
 using Xunit;
 
-// Issue 9: SIM phone book (PhoneBookManager over the modem stand-in; the port it takes for the modem
+// SIM phone book (PhoneBookManager over the modem stand-in; the port it takes for the modem
 // kind is owner.poManager's list over the SetupAPI stand-in) and the PC phone book (pc.pbl in Personal).
 // The SIM read takes AT^CPBR or AT+CPBR by the static Form1.selectedModem: not in parallel with Form1Tests.
 [Collection("Form1.selectedModem")]

@@ -10,7 +10,7 @@ using ElveTro;
 using SMSPDULib;
 using Xunit;
 
-// Issue 3: SIM toolkit menu (StkManager, STKOperationsForm), bulk signing (BulkSignManager) and
+// SIM toolkit menu (StkManager, STKOperationsForm), bulk signing (BulkSignManager) and
 // campaigns (KampanyaForm) against the ZTE modem stand-in. Form1 is built as connectModem builds its
 // managers but is not shown (its Load lists ports); its handle lives on a UI thread of the test (Ui), so
 // its showOpForm / showTextForm / showFormI run there and their MyDialogBoxes are answered here.
