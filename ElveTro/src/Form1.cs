@@ -42,7 +42,7 @@ namespace ElveTro
         private SmsH[] simShown = new SmsH[0], pcShown = new SmsH[0];
         private PhoneBookEntry[] simBookShown = new PhoneBookEntry[0], pcBookShown = new PhoneBookEntry[0];
 
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private TabControl tabControl1;
         private TabPage[] pages;
         private Label statusLabel;

@@ -11,7 +11,7 @@ namespace ElveTro
     /// </summary>
     public class KampanyaForm : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
 
         private Form1 manager;
 
@@ -65,7 +65,7 @@ namespace ElveTro
             ((ISupportInitialize)this.pictureBox1).BeginInit();
             this.SuspendLayout();
             this.button1.BackColor = SystemColors.Window;
-            this.button1.BackgroundImage = (Image)Resource1.buton_back;
+            this.button1.BackgroundImage = Resource1.buton_back;
             this.button1.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold, GraphicsUnit.Point, (byte)162);
             this.button1.ForeColor = Color.FromArgb(64, 64, 64);
             this.button1.Location = new Point(15, 445);
@@ -74,27 +74,27 @@ namespace ElveTro
             this.button1.TabIndex = 1;
             this.button1.Text = "Seçili Kampanyalara Dahil Ol";
             this.button1.UseVisualStyleBackColor = false;
-            this.button1.Click += (System.EventHandler)this.button1_Click;
-            this.pictureBox3.BackgroundImage = (Image)Resource1.window_back;
+            this.button1.Click += new EventHandler(this.button1_Click);
+            this.pictureBox3.BackgroundImage = Resource1.window_back;
             this.pictureBox3.Location = new Point(175, 0);
             this.pictureBox3.Name = "pictureBox3";
             this.pictureBox3.Size = new Size(286, 38);
             this.pictureBox3.TabIndex = 13;
             this.pictureBox3.TabStop = false;
             this.pictureBox3.MouseMove += new MouseEventHandler(this.pictureBox1_MouseMove);
-            this.pictureBox3.Click += (System.EventHandler)this.pictureBox3_Click;
+            this.pictureBox3.Click += new EventHandler(this.pictureBox3_Click);
             this.pictureBox3.MouseDown += new MouseEventHandler(this.pictureBox3_MouseDown);
             this.pictureBox3.MouseUp += new MouseEventHandler(this.pictureBox1_MouseUp);
             this.pictureBox2.BackColor = Color.Lime;
-            this.pictureBox2.Image = (Image)Resource1.window_right;
+            this.pictureBox2.Image = Resource1.window_right;
             this.pictureBox2.Location = new Point(460, 0);
             this.pictureBox2.Name = "pictureBox2";
             this.pictureBox2.Size = new Size(40, 38);
             this.pictureBox2.TabIndex = 12;
             this.pictureBox2.TabStop = false;
-            this.pictureBox2.Click += (System.EventHandler)this.pictureBox2_Click;
+            this.pictureBox2.Click += new EventHandler(this.pictureBox2_Click);
             this.pictureBox1.BackColor = Color.Lime;
-            this.pictureBox1.Image = (Image)Resource1.window_left;
+            this.pictureBox1.Image = Resource1.window_left;
             this.pictureBox1.Location = new Point(0, 0);
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new Size(185, 38);
@@ -113,7 +113,7 @@ namespace ElveTro
             this.toolTip1.InitialDelay = 500;
             this.toolTip1.ReshowDelay = 100;
             this.button2.BackColor = SystemColors.Window;
-            this.button2.BackgroundImage = (Image)Resource1.buton_back;
+            this.button2.BackgroundImage = Resource1.buton_back;
             this.button2.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold, GraphicsUnit.Point, (byte)162);
             this.button2.ForeColor = Color.FromArgb(64, 64, 64);
             this.button2.Location = new Point(401, 445);
@@ -122,7 +122,7 @@ namespace ElveTro
             this.button2.TabIndex = 15;
             this.button2.Text = "Kapat";
             this.button2.UseVisualStyleBackColor = false;
-            this.button2.Click += (System.EventHandler)this.button2_Click;
+            this.button2.Click += new EventHandler(this.button2_Click);
             this.AutoScaleDimensions = new SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.AutoScroll = true;
@@ -131,12 +131,12 @@ namespace ElveTro
             this.BackgroundImageLayout = ImageLayout.None;
             this.ClientSize = new Size(500, 486);
             this.ControlBox = false;
-            this.Controls.Add((Control)this.button2);
-            this.Controls.Add((Control)this.button1);
-            this.Controls.Add((Control)this.panel1);
-            this.Controls.Add((Control)this.pictureBox2);
-            this.Controls.Add((Control)this.pictureBox3);
-            this.Controls.Add((Control)this.pictureBox1);
+            this.Controls.Add(this.button2);
+            this.Controls.Add(this.button1);
+            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.pictureBox2);
+            this.Controls.Add(this.pictureBox3);
+            this.Controls.Add(this.pictureBox1);
             this.FormBorderStyle = FormBorderStyle.None;
             this.Icon = (Icon)resources.GetObject("$this.Icon");
             this.MaximizeBox = false;
@@ -145,8 +145,8 @@ namespace ElveTro
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.TransparencyKey = Color.Lime;
-            this.Load += (System.EventHandler)this.KampanyaForm_Load;
-            this.Shown += (System.EventHandler)this.KampanyaForm_Shown;
+            this.Load += new EventHandler(this.KampanyaForm_Load);
+            this.Shown += new EventHandler(this.KampanyaForm_Shown);
             ((ISupportInitialize)this.pictureBox3).EndInit();
             ((ISupportInitialize)this.pictureBox2).EndInit();
             ((ISupportInitialize)this.pictureBox1).EndInit();
@@ -167,8 +167,8 @@ namespace ElveTro
             {
                 KampanyaPanel kp1 = new KampanyaPanel(item.head, item.desc);
                 kp1.Location = new Point(x, y);
-                toolTip1.SetToolTip(kp1.label1, (item.mainH + (" : " + item.mainDes)));
-                toolTip1.SetToolTip(kp1.label2, (item.mainH + (" : " + item.mainDes)));
+                toolTip1.SetToolTip(kp1.label1, item.mainH + " : " + item.mainDes);
+                toolTip1.SetToolTip(kp1.label2, item.mainH + " : " + item.mainDes);
                 // Stacks the panels top to bottom with a 5 px gap.
                 y = kp1.Bottom + 5;
                 panel1.Controls.Add(kp1);
@@ -202,7 +202,7 @@ namespace ElveTro
             }
             string response = MyDialogBox.ShowBox(Program.staticStrings[162], 2);
             // Messages are sent only when the dialog answers "1".
-            if ((response.CompareTo("1") == 0))
+            if (response.CompareTo("1") == 0)
             {
                 i = 0;
                 foreach (CampaignItem item in cList)
@@ -231,15 +231,15 @@ namespace ElveTro
             // Shrinks the panel only when the campaigns fit. For 2 campaigns, 240 < 398, so the
             // height becomes 240 + 10 + 10 = 260, and 270 after the next line. With 4 or more (480
             // ≥ 398) the panel keeps 398 and scrolls.
-            if ((((cList.Count * 120) < panel1.Height)))
+            if (cList.Count * 120 < panel1.Height)
             {
-                panel1.Height = ((cList.Count * 120) + ((cList.Count * 5) + 10));
+                panel1.Height = cList.Count * 120 + cList.Count * 5 + 10;
             }
             panel1.Height += 10;
-            button1.Location = new Point(button1.Location.X, (panel1.Location.Y + panel1.Height));
-            button2.Location = new Point(button2.Location.X, (panel1.Location.Y + panel1.Height));
+            button1.Location = new Point(button1.Location.X, panel1.Location.Y + panel1.Height);
+            button2.Location = new Point(button2.Location.X, panel1.Location.Y + panel1.Height);
             // For 2 campaigns this gives 270 + 30 + 38 + 40 = 378.
-            this.Height = ((panel1.Height + button1.Height) + (pictureBox1.Height + 40));
+            this.Height = panel1.Height + button1.Height + pictureBox1.Height + 40;
         }
 
         private void pictureBox2_Click(object sender, EventArgs e)
@@ -260,11 +260,11 @@ namespace ElveTro
 
         private void pictureBox1_MouseMove(object sender, MouseEventArgs e)
         {
-            if ((drag == true))
+            if (drag)
             {
                 // Uses screen coordinates, so moving the form under the cursor does not skew the
                 // delta. The offset is reset to the current position after each step.
-                Location = new Point((Location.X + (Cursor.Position.X - offset.X)), (Location.Y + (Cursor.Position.Y - offset.Y)));
+                Location = new Point(Location.X + Cursor.Position.X - offset.X, Location.Y + Cursor.Position.Y - offset.Y);
                 offset = new Point(Cursor.Position.X, Cursor.Position.Y);
             }
         }

@@ -10,7 +10,7 @@ namespace ElveTro
     /// </summary>
     public class KampanyaPanel : UserControl
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
 
         public Label label1;
 
@@ -49,9 +49,9 @@ namespace ElveTro
             this.AutoScaleMode = AutoScaleMode.Font;
             this.BackColor = SystemColors.Window;
             this.BorderStyle = BorderStyle.FixedSingle;
-            this.Controls.Add((Control)this.label1);
-            this.Controls.Add((Control)this.label2);
-            this.Controls.Add((Control)this.checkBox1);
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.label2);
+            this.Controls.Add(this.checkBox1);
             this.Name = "KampanyaPanel";
             this.Size = new Size(470, 115);
             this.ResumeLayout(false);

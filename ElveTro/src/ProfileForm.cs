@@ -11,7 +11,7 @@ namespace ElveTro
     /// </summary>
     public class ProfileForm : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         // name, connection name, phone book, apn, apn user, apn password, daily/weekly/monthly
         // minutes and bytes, dial number, proxy server, proxy port
         private static int[] texts = { 109, 110, 111, 112, 113, 114, 115, 117, 118, 119, 120, 121, 122, 123, 124 };

@@ -17,7 +17,7 @@ namespace ElveTro
         /// </summary>
         public static bool unsupported = false;
 
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
 
         private StkManager stk;
 
@@ -58,30 +58,30 @@ namespace ElveTro
             this.listBox1.Name = "listBox1";
             this.listBox1.Size = new Size(300, 199);
             this.listBox1.TabIndex = 0;
-            this.listBox1.DoubleClick += (System.EventHandler)this.button1_Click;
+            this.listBox1.DoubleClick += new EventHandler(this.button1_Click);
             this.button1.Location = new Point(12, 243);
             this.button1.Name = "button1";
             this.button1.Size = new Size(96, 27);
             this.button1.TabIndex = 1;
-            this.button1.Click += (System.EventHandler)this.button1_Click;
+            this.button1.Click += new EventHandler(this.button1_Click);
             this.button2.Location = new Point(114, 243);
             this.button2.Name = "button2";
             this.button2.Size = new Size(96, 27);
             this.button2.TabIndex = 2;
-            this.button2.Click += (System.EventHandler)this.button2_Click;
+            this.button2.Click += new EventHandler(this.button2_Click);
             this.button3.Location = new Point(216, 243);
             this.button3.Name = "button3";
             this.button3.Size = new Size(96, 27);
             this.button3.TabIndex = 3;
-            this.button3.Click += (System.EventHandler)this.button3_Click;
+            this.button3.Click += new EventHandler(this.button3_Click);
             this.AutoScaleDimensions = new SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(324, 282);
-            this.Controls.Add((Control)this.label1);
-            this.Controls.Add((Control)this.listBox1);
-            this.Controls.Add((Control)this.button1);
-            this.Controls.Add((Control)this.button2);
-            this.Controls.Add((Control)this.button3);
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.listBox1);
+            this.Controls.Add(this.button1);
+            this.Controls.Add(this.button2);
+            this.Controls.Add(this.button3);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

@@ -12,7 +12,7 @@ namespace ElveTro
     /// </summary>
     public class Setup : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private Label label1;
         private Button button1;
         private Button button2;

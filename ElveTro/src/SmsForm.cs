@@ -16,7 +16,7 @@ namespace ElveTro
         /// </summary>
         public static int smsNumber;
 
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
 
         private SmsManager manager;
 

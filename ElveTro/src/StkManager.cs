@@ -103,7 +103,7 @@ namespace ElveTro
                 // The first ';' field holds the item count and the title, and each later field
                 // holds one item as id,text. The count must not exceed the number of later fields
                 // or props[i + 1] throws.
-                menuArray = new StkMenuItem[(int.Parse(details[0]))];
+                menuArray = new StkMenuItem[int.Parse(details[0])];
                 menuTitle = PhoneBookManager.ZTEConversion(details[1]);
 
                 for (int i = 0; i < menuArray.Length; i++)
@@ -247,7 +247,7 @@ namespace ElveTro
                                 props = response.Split(';');
 
                                 string[] details = props[0].Split(',');
-                                mainMenuArray = new StkMenuItem[(int.Parse(details[0]))];
+                                mainMenuArray = new StkMenuItem[int.Parse(details[0])];
                                 mainMenuTitle = PhoneBookManager.ZTEConversion(details[1]);
                                 for (int i = 0; i < mainMenuArray.Length; i++)
                                 {
