@@ -68,13 +68,11 @@ namespace ElveTro
                 // Imported entries go through addPcEntry, which gives each one a new id (Count +
                 // 1) instead of keeping the id stored in the file.
                 pcrReader = new StreamReader(path, true);
-                List<PhoneBookEntry> tempEntries = new List<PhoneBookEntry>();
-                tempEntries = (List<PhoneBookEntry>)mySerializer.Deserialize(pcrReader);
+                List<PhoneBookEntry> tempEntries = (List<PhoneBookEntry>)mySerializer.Deserialize(pcrReader);
                 foreach (PhoneBookEntry ezw in tempEntries)
                 {
                     addPcEntry(ezw);
                 }
-                tempEntries = null;
             }
             pcrReader.Close();
             huaweiSpecialHexChars = new Dictionary<String, String>(15);
@@ -523,7 +521,6 @@ namespace ElveTro
                 File.Delete(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\pc.pbl");
                 pcrWriter = new StreamWriter(Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\pc.pbl", false, Encoding.UTF8);
             }
-            XmlTextWriter textWriter = new XmlTextWriter(pcrWriter);
             XmlSerializer mySerializer = new XmlSerializer(typeof(List<PhoneBookEntry>));
             mySerializer.Serialize(pcrWriter, pcPhoneBook);
             pcrWriter.Close();

@@ -79,13 +79,11 @@ namespace ElveTro
                 // that code as the result, while a bare "ERROR" fails to parse and is logged.
                 if (str.ToLower().IndexOf("error") != -1)
                 {
-                    int a = -1;
                     str = str.Substring(str.IndexOf(':') + 1);
                     str = str.Trim();
                     try
                     {
-                        a = Int32.Parse(str);
-                        sonuc = a;
+                        sonuc = Int32.Parse(str);
                     }
                     catch (Exception ex)
                     {
@@ -103,7 +101,6 @@ namespace ElveTro
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public int sendSms(SmsH s, bool storeInSim,bool pduMode,SMS.SMSEncoding encoding)
         {
-            bool returnValue=true;
             smsSendingMethod = true;
             sendNextConcat=true;
             errorFlag = false;
@@ -198,7 +195,7 @@ namespace ElveTro
                         }
                     }
                 }
-                else if (storeInSim == returnValue)
+                else if (storeInSim)
                 {
                     {
                         if (concatSMS)

@@ -108,7 +108,6 @@ namespace ElveTro
 
                 for (int i = 0; i < menuArray.Length; i++)
                 {
-                    details = null;
                     details = props[i + 1].Split(',');
                     StkMenuItem it = new StkMenuItem(PhoneBookManager.ZTEConversion(details[1]), int.Parse(details[0]));
                     menuArray[i] = it;
