@@ -328,7 +328,7 @@ namespace SDMan
 			FBufForRes = IntPtr.Zero;
 
 			// Unknown type: marked open with no resources, so ExtractResourceInfo then returns -1.
-			if ((TypR != 1) && (TypR != 2) && (TypR != 3) && (TypR != 4))
+			if ((TypR != ResType_Mem) && (TypR != ResType_IO) && (TypR != ResType_DMA) && (TypR != ResType_IRQ))
 			{
 				FResourceType = TypR;
 				FResourceOpen = true;
@@ -429,7 +429,7 @@ namespace SDMan
 			}
 
 			//Если нет конфигурации
-			if (result != 0)
+			if (result != CR_SUCCESS)
 			{
 				SetupDiDestroyDeviceInfoList(FResDeviceInfoSet);
 				FResourceType = TypR;
@@ -450,7 +450,7 @@ namespace SDMan
 				0);
 
 			// Корректен первый ресурс 
-			if (result == 0)
+			if (result == CR_SUCCESS)
 			{
 				// On success ResHandle holds the first descriptor of type TypR and the device info
 				// set and the configuration stay open until CloseResources.
@@ -564,7 +564,7 @@ namespace SDMan
 			// The allocation after this check is at least MAX_DEV_LEN bytes: a 36-byte descriptor
 			// still gets 1000 bytes, so reading a full header stays inside it; a 1200-byte one
 			// gets 1200.
-			if (CodeReturned != 0)
+			if (CodeReturned != CR_SUCCESS)
 			{
 				NextResExist = false;
 				return -3;
@@ -585,7 +585,7 @@ namespace SDMan
 				return -4;
 			}
 
-			if (CodeReturned != 0)
+			if (CodeReturned != CR_SUCCESS)
 			{
 				NextResExist = false;
 				return -5;
@@ -599,7 +599,7 @@ namespace SDMan
 				FResourceType,
 				0,
 				0);
-			if (CodeReturned == 0)
+			if (CodeReturned == CR_SUCCESS)
 			{
 				NextResExist = true;
 				// Высвобождение хэндла

@@ -265,14 +265,14 @@ namespace SDMan
 				System.Text.StringBuilder value = new System.Text.StringBuilder("");
 				result = DevClasses.ClassInfo.EnumerateClasses(MemberIndex, 
 					name, value ,ref flag);
-				// 37 equals DevResources.CR_NO_SUCH_VALUE and ends the enumeration; other non-zero
-				// codes skip that class index.
-				if (result == 37) break; // Выход при выходе за границы индексов
+				// CR_NO_SUCH_VALUE ends the enumeration; other codes than CR_SUCCESS skip that class
+				// index.
+				if (result == DevResources.CR_NO_SUCH_VALUE) break; // Выход при выходе за границы индексов
 				MemberIndex++;
-				if (result != 37)
+				if (result != DevResources.CR_NO_SUCH_VALUE)
 				{
 					// При ошибке - переход к следующему классу
-					if (result != 0) continue;
+					if (result != DevResources.CR_SUCCESS) continue;
 				}
 				// Only classes for which flag comes back true are listed.
 				if (flag)
@@ -312,7 +312,7 @@ namespace SDMan
 			DeviceIndex = this.listBox2.SelectedIndex;
 
 			// Диапазоны памяти устройства
-			if (DevResources.OpenResources(1, listBox1.SelectedItem.ToString(), DeviceIndex))
+			if (DevResources.OpenResources(DevResources.ResType_Mem, listBox1.SelectedItem.ToString(), DeviceIndex))
 			{
 				this.listBox3.Items.Add("Memory:");
 				do
@@ -351,7 +351,7 @@ namespace SDMan
 			DevResources.CloseResources();
 
 			// Порты ввода-вывода устройства
-			if (DevResources.OpenResources(2, listBox1.SelectedItem.ToString(), DeviceIndex))
+			if (DevResources.OpenResources(DevResources.ResType_IO, listBox1.SelectedItem.ToString(), DeviceIndex))
 			{
 				this.listBox3.Items.Add("Ports:");
 				do
@@ -382,7 +382,7 @@ namespace SDMan
 				}
 			DevResources.CloseResources();
 			// Каналы DMA устройства
-			if (DevResources.OpenResources(3, listBox1.SelectedItem.ToString(), DeviceIndex))
+			if (DevResources.OpenResources(DevResources.ResType_DMA, listBox1.SelectedItem.ToString(), DeviceIndex))
 			{
 				this.listBox3.Items.Add("DMA:");
 				do
@@ -412,7 +412,7 @@ namespace SDMan
 				}
 			DevResources.CloseResources();
 			// Прерывания устройства
-			if (DevResources.OpenResources(4, listBox1.SelectedItem.ToString(), DeviceIndex))
+			if (DevResources.OpenResources(DevResources.ResType_IRQ, listBox1.SelectedItem.ToString(), DeviceIndex))
 			{
 				this.listBox3.Items.Add("IRQ:");
 				do
