@@ -87,12 +87,12 @@ namespace ElveTro
 
         public string getApnPassword()
         {
-            return Program.decrypt(apnPassword, Program.tempStr);
+            return Program.decrypt(apnPassword, Program.encryptionKey);
         }
 
         public void setApnPassword(string password)
         {
-            apnPassword = Program.encrypt(password, Program.tempStr);
+            apnPassword = Program.encrypt(password, Program.encryptionKey);
         }
 
         /// <summary>

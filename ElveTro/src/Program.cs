@@ -12,7 +12,7 @@ namespace ElveTro
         public static string[] staticStrings;
         private static string logFilePath = "";
         public static StreamReader file;
-        public static string tempStr = "CHANGE_ME_ENCRYPTION_KEY";
+        public static string encryptionKey = "CHANGE_ME_ENCRYPTION_KEY";
         public static StreamWriter logFile;
 
         public static string[] supportedModemKeys = { "ZTE", "ONDA", "Huawei", "Huaweı" };
