@@ -28,7 +28,7 @@ namespace ElveTro
         /// <summary>
         /// Ctrl+Z, which ends the PDU text that follows a send or write command.
         /// </summary>
-        private char c = '\x1A';
+        private char ctrlZ = '\x1A';
 
         public SmsSender(Connection modemBaglantisi)
         {
@@ -272,7 +272,7 @@ namespace ElveTro
                 {
                     return false;
                 }
-                b.komutGonder(pdu + c);
+                b.komutGonder(pdu + ctrlZ);
                 // Cleared so that the next command waits for a new prompt.
                 canEnterText = false;
                 int counter = 0;
@@ -332,7 +332,7 @@ namespace ElveTro
                 {
                     return false;
                 }
-                b.komutGonder(pdu + c);
+                b.komutGonder(pdu + ctrlZ);
                 canEnterText = false;
                 // This loop ends when receivedCommand sets sonuc, from a reference or from a numeric
                 // error code, or errorFlag, from any error line.
