@@ -77,7 +77,7 @@ public class Form1Tests
         string cwd = Environment.CurrentDirectory;
         Environment.CurrentDirectory = Path.GetDirectoryName(sim.Port);
         f.Invoke((MethodInvoker)delegate { field<ListBox>(f, "listBox1").SelectedIndex = index; field<Button>(f, "button1").PerformClick(); });
-        until(() => f.c != null, 20);
+        until(() => f.connection != null, 20);
         Environment.CurrentDirectory = cwd;
         return f;
     }
@@ -115,7 +115,7 @@ public class Form1Tests
         f.Invoke((MethodInvoker)delegate { field<ListBox>(f, "listBox1").SelectedIndex = 0; field<Button>(f, "button1").PerformClick(); });
         answer(23);
         until(() => (bool)f.Invoke((Func<bool>)(() => field<Button>(f, "button1").Enabled)), 5);
-        Assert.Null(f.c);
+        Assert.Null(f.connection);
         f.Invoke((MethodInvoker)f.Close);
     }
 

@@ -33,18 +33,18 @@ public class StkTests
         Form1 f = Ui.Make(() => new Form1());
         if (sim == null)
             return f;
-        f.c = new Connection(sim.Port);
-        f.sManager = new SmsManager(f.c);
-        f.pbManager = new PhoneBookManager(f.c, false, "", f);
-        f.stkManager = new StkManager(f.c, f);
-        f.c.startListening();
+        f.connection = new Connection(sim.Port);
+        f.sManager = new SmsManager(f.connection);
+        f.pbManager = new PhoneBookManager(f.connection, false, "", f);
+        f.stkManager = new StkManager(f.connection, f);
+        f.connection.startListening();
         StkManager.bulkFlag = StkManager.autoSign = false;
         return f;
     }
 
     static void stop(Form1 f)
     {
-        if (f.c != null) { f.c.stopListening(); f.c.close(); }
+        if (f.connection != null) { f.connection.stopListening(); f.connection.close(); }
         Ui.Close(f);
     }
 

@@ -5,11 +5,11 @@ namespace ElveTro
     /// </summary>
     public abstract class BandwidthSelector
     {
-        protected Connection c;
+        protected Connection connection;
 
         public BandwidthSelector(Connection modemConnection)
         {
-            c = modemConnection;
+            connection = modemConnection;
         }
 
         public abstract void gprsPreffered();

@@ -26,7 +26,7 @@ namespace ElveTro
         public int listBox1SelectedIndex;
         public SmsManager sManager;
         public bool opFormIsShown;
-        public Connection c;
+        public Connection connection;
         public AuthenticationManager authManager;
         public OperatorManager opManager;
         public PhoneBookManager pbManager;
@@ -312,8 +312,8 @@ namespace ElveTro
             sManager = new SmsManager(con);
             pbManager = new PhoneBookManager(con, false, "", this);
             stkManager = new StkManager(con, this);
-            c = con;
-            c.startListening();
+            connection = con;
+            connection.startListening();
             if (!checkPin())
             {
                 closeModem();
@@ -323,7 +323,7 @@ namespace ElveTro
             opManager.start();
             opManager.retrieveCurrentOperator();
             if (bwSelector != null)
-                c.komutGonder("AT^SYSINFO");
+                connection.komutGonder("AT^SYSINFO");
             bool lockOn = authManager.getCLCKState();
             ui(delegate
             {
@@ -378,15 +378,15 @@ namespace ElveTro
 
         private void closeModem()
         {
-            if (c == null)
+            if (connection == null)
                 return;
             if (opManager.firstThread != null)
                 opManager.firstThread.Abort();
             if (opManager.retOp != null)
                 opManager.retOp.Abort();
-            c.close();
-            c.stopListening();
-            c = null;
+            connection.close();
+            connection.stopListening();
+            connection = null;
         }
 
         private void timer1_Tick(object sender, EventArgs e)
@@ -492,8 +492,8 @@ namespace ElveTro
                 MyDialogBox.ShowBox(Program.staticStrings[42], 1);
                 return;
             }
-            if (c != null)
-                c.komutGonder("AT+CGDCONT=1,\"IP\",\"" + p.apn + "\"");
+            if (connection != null)
+                connection.komutGonder("AT+CGDCONT=1,\"IP\",\"" + p.apn + "\"");
             run(delegate
             {
                 if (p.vpn)
@@ -626,7 +626,7 @@ namespace ElveTro
         {
             OpenFileDialog dialog = new OpenFileDialog();
             if (dialog.ShowDialog() == DialogResult.OK)
-                pbManager.pcPhoneBook = new PhoneBookManager(c, true, dialog.FileName, this).pcPhoneBook;
+                pbManager.pcPhoneBook = new PhoneBookManager(connection, true, dialog.FileName, this).pcPhoneBook;
         }
 
         // settings page
@@ -712,7 +712,7 @@ namespace ElveTro
                 bwSelector.gprsOnly();
             else
                 bwSelector.ThirdGenOnly();
-            c.komutGonder("AT^SYSINFO");
+            connection.komutGonder("AT^SYSINFO");
         }
 
         private void saveSettings_Click(object sender, EventArgs e)

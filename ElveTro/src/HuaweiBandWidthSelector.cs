@@ -13,23 +13,23 @@ namespace ElveTro
         /// </summary>
         public override void gprsPreffered()
         {
-            c.komutGonder("AT^SYSCFG=2,1,3FFFFFFF,1,2");
+            connection.komutGonder("AT^SYSCFG=2,1,3FFFFFFF,1,2");
         }
 
         public override void ThirdGenGPreffered()
         {
-            c.komutGonder("AT^SYSCFG=2,2,3FFFFFFF,1,2");
+            connection.komutGonder("AT^SYSCFG=2,2,3FFFFFFF,1,2");
 
         }
 
 
         public override void gprsOnly()
         {
-            c.komutGonder("AT^SYSCFG=13,1,3FFFFFFF,1,2");
+            connection.komutGonder("AT^SYSCFG=13,1,3FFFFFFF,1,2");
         }
         public override void ThirdGenOnly()
         {
-            c.komutGonder("AT^SYSCFG=14,2,3FFFFFFF,1,2");
+            connection.komutGonder("AT^SYSCFG=14,2,3FFFFFFF,1,2");
         }
     }
 

@@ -14,7 +14,7 @@ namespace ElveTro
             // Clears the ready flag before the command so that startX waits for a fresh ready
             // signal instead of a stale one.
             Form1.simReady = false; 
-            b.komutGonder("AT+COPS=0,2,\"\"");
+            connection.komutGonder("AT+COPS=0,2,\"\"");
             System.Threading.Thread.Sleep(1000);
             retOp = new System.Threading.Thread(startX);
             retOp.Start(); 

@@ -18,11 +18,11 @@ namespace ElveTro
         public  Thread firstThread = null;
         List<AtCommandListener> listeners;
 
-        public ModemCommandReceiver(Connection x)
+        public ModemCommandReceiver(Connection connection)
         {
          
             listeners = new List<AtCommandListener>();
-            mainConnection = x;
+            mainConnection = connection;
         }
         public void start()
         {

@@ -12,7 +12,7 @@ namespace ElveTro {
         /// </summary>
         public static int registrationStatus = -1;
 
-        public Connection b;
+        public Connection connection;
         public List<NetworkProvider> networkProviders;
         public bool refreshed;
         public bool noNetwork = true;
@@ -24,16 +24,16 @@ namespace ElveTro {
         public string type = "";
 
         public OperatorManager(Connection modemConnection) {
-            b = modemConnection;
+            connection = modemConnection;
             networkProviders = new List<NetworkProvider>();
             // manager işlemlerini yapmak için, AtCommandListener'dan dinlemeye başla.
-            b.receiver.addListener(this);
+            connection.receiver.addListener(this);
         }
 
         // operatörlerin listesini istener.
         public void retrieveOperatorList() {
             refreshed = false;
-            b.komutGonder("AT+COPS=?");
+            connection.komutGonder("AT+COPS=?");
         }
 
         // ana cihaz operatorunu istener ve bunu bekler(blockeder).
@@ -41,13 +41,13 @@ namespace ElveTro {
             // Clearing the flag makes receivedCommand treat the next "COPS:" reply without '(' as
             // the current operator rather than as a list.
             currentReady = false;
-            b.komutGonder("AT+COPS?");
+            connection.komutGonder("AT+COPS?");
             int z = 1;
             // The query is resent every 100 passes (about 10 s). The loop gives up after 500
             // passes (about 50 s) and returns whatever name is stored, even if no reply came.
             do {
                 if (z % 100 == 0)
-                    b.komutGonder("AT+COPS?");
+                    connection.komutGonder("AT+COPS?");
                 z++; Thread.Sleep(100);
             } while (!currentReady && z != 500);
             return currentOperatorName;
@@ -55,7 +55,7 @@ namespace ElveTro {
 
         // operatörün otomatik ayarını yapar.
         public virtual void automaticSelectionOn() {
-            b.komutGonder("AT+COPS=0,2,\"\"");
+            connection.komutGonder("AT+COPS=0,2,\"\"");
             Thread.Sleep(500);
         }
 
@@ -63,10 +63,10 @@ namespace ElveTro {
         public int checkRegStatus() {
             // This keeps looping until a +CREG reply sets the field. The query is resent on every
             // fourth 200 ms wait. After 50 waits (about 10 s) it gives up and returns -1.
-            int x = 1; registrationStatus = -1; b.komutGonder("AT+CREG?");
+            int x = 1; registrationStatus = -1; connection.komutGonder("AT+CREG?");
             while (registrationStatus == -1 && x != 50) {
                 Thread.Sleep(200); if (x % 4 == 0)
-                    b.komutGonder("AT+CREG?"); x++;
+                    connection.komutGonder("AT+CREG?"); x++;
             }
             return registrationStatus;
         }
@@ -75,7 +75,7 @@ namespace ElveTro {
         // Verilen operatör, manager'ın artık çalıştıracağı operatör olur.
         public int selectOperator(NetworkProvider np) {
             registrationStatus = -1;
-            b.komutGonder("AT+COPS=1,2,\"" + np.definer + "\"");
+            connection.komutGonder("AT+COPS=1,2,\"" + np.definer + "\"");
             Thread.Sleep(4000);
             checkRegStatus();
             int x = 0;
@@ -107,7 +107,7 @@ namespace ElveTro {
                 while (true) {
                     // CSQ polling is skipped while SmsSender.smsSendingMethod is set.
                     if (!SmsSender.smsSendingMethod)
-                        b.komutGonder("AT+CSQ");
+                        connection.komutGonder("AT+CSQ");
                     Thread.Sleep(5000);
                 }
             } catch (InvalidOperationException) {
@@ -178,7 +178,7 @@ namespace ElveTro {
             } else {
                 // A reply without a comma carries no operator, so the query is repeated after 1 s.
                 Thread.Sleep(1000);
-                b.komutGonder("AT+COPS?");
+                connection.komutGonder("AT+COPS?");
             }
         }
 
@@ -294,7 +294,7 @@ namespace ElveTro {
                                 type = "3G Dual";
                                 break;
                         }
-                        b.komutGonder("AT^SYSCFG?");
+                        connection.komutGonder("AT^SYSCFG?");
                     } catch (Exception) {
                     }
                 } else if (c.IndexOf("SYSCFG") != -1) {

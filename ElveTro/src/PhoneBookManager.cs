@@ -19,7 +19,7 @@ namespace ElveTro
     /// </summary>
     public class PhoneBookManager : AtCommandListener
     {
-        private Connection b; //AT komutlarının gönderileceği port
+        private Connection connection; //AT komutlarının gönderileceği port
         public int maxNameL; //SIM rehberi isim alanı uzunluğu
         public int maxNumberL; //SIM rehberi numara alanı uzunluğu
         public int simStorageSize; //SIM rehberi max girdi sayısı
@@ -41,13 +41,13 @@ namespace ElveTro
             simPhoneBook = new List<PhoneBookEntry>();
             pcPhoneBook = new List<PhoneBookEntry>();
             pcKeys = new List<int>();
-            b = modemBaglantisi;
+            connection = modemBaglantisi;
             // The listener is registered before any command is sent, so that replies to the
             // commands below reach receivedCommand.
-            b.receiver.addListener(this);
+            connection.receiver.addListener(this);
             // Selects SIM storage first, so every later CPBW/CPBR command addresses the SIM phone
             // book.
-            b.komutGonder("AT+CPBS=\"SM\""); //Modem sim modu
+            connection.komutGonder("AT+CPBS=\"SM\""); //Modem sim modu
             /*Pc deki rehberi aktarma*/
             StreamReader pcrReader;
             XmlSerializer mySerializer = new XmlSerializer(typeof(List<PhoneBookEntry>));
@@ -139,7 +139,7 @@ namespace ElveTro
         {
             // Blocks the caller until receivedCommand clears wait. If no reply comes, the query is
             // resent every 50 × 500 ms = 25 s.
-            b.komutGonder("AT+CPBW=?");
+            connection.komutGonder("AT+CPBW=?");
             int ix = 0;
             while (wait)
             {
@@ -147,7 +147,7 @@ namespace ElveTro
                 ix++;
                 if(ix==50)
                 {
-                    b.komutGonder("AT+CPBW=?");
+                    connection.komutGonder("AT+CPBW=?");
                     ix = 0;
                 }
             }
@@ -288,11 +288,11 @@ namespace ElveTro
                 // form.
                 if (Form1.selectedModem.DeviceName.ToLower().IndexOf("zte") != -1 || Form1.selectedModem.DeviceName.ToLower().IndexOf("onda") != -1)
                 {
-                    b.komutGonder("AT+CPBR=" + Convert.ToString(i * 50 + 1) + "," + Convert.ToString(i * 50 + 50));
+                    connection.komutGonder("AT+CPBR=" + Convert.ToString(i * 50 + 1) + "," + Convert.ToString(i * 50 + 50));
                 }
                 else
                 {
-                    b.komutGonder("AT^CPBR=" + Convert.ToString(i * 50 + 1) + "," + Convert.ToString(i * 50 + 50));
+                    connection.komutGonder("AT^CPBR=" + Convert.ToString(i * 50 + 1) + "," + Convert.ToString(i * 50 + 50));
                 }
                 Thread.Sleep(1000);
             }
@@ -300,11 +300,11 @@ namespace ElveTro
             {
                 if (Form1.selectedModem.DeviceName.ToLower().IndexOf("zte") != -1 || Form1.selectedModem.DeviceName.ToLower().IndexOf("onda") != -1)
                 {
-                    b.komutGonder("AT+CPBR=" + Convert.ToString((i) * 50 + 1) + "," + Convert.ToString(simStorageSize));
+                    connection.komutGonder("AT+CPBR=" + Convert.ToString((i) * 50 + 1) + "," + Convert.ToString(simStorageSize));
                 }
                 else
                 {
-                    b.komutGonder("AT^CPBR=" + Convert.ToString((i) * 50 + 1) + "," + Convert.ToString(simStorageSize));
+                    connection.komutGonder("AT^CPBR=" + Convert.ToString((i) * 50 + 1) + "," + Convert.ToString(simStorageSize));
                 }
             }
         }
@@ -339,16 +339,16 @@ namespace ElveTro
                 // On Huawei modems, names with Turkish letters go through AT^CPBW as "80"-prefixed
                 // hex with a trailing 1. Other names are sent as plain text with AT+CPBW.
                 if (name.IndexOf("Ç") != -1 || name.IndexOf("ç") != -1 || name.IndexOf("Ö") != -1 || name.IndexOf("ö") != -1 || name.IndexOf("Ş") != -1 || name.IndexOf("ş") != -1 || name.IndexOf("ı") != -1 || name.IndexOf("İ") != -1 || name.IndexOf("Ğ") != -1 || name.IndexOf("ğ") != -1 || name.IndexOf("ü") != -1 || name.IndexOf("Ü") != -1)
-                    b.komutGonder("AT^CPBW=" + id + ",\"" + number + "\"," + type + ",\"" + HuaweiConversion(name) + "\",1");
+                    connection.komutGonder("AT^CPBW=" + id + ",\"" + number + "\"," + type + ",\"" + HuaweiConversion(name) + "\",1");
                 else
-                    b.komutGonder("AT+CPBW=" + id + ",\"" + number + "\"," + type + ",\"" + name + "\"");
+                    connection.komutGonder("AT+CPBW=" + id + ",\"" + number + "\"," + type + ",\"" + name + "\"");
             }
             else
             {
                 // Non-Huawei modems always receive the name as hex of its ASCII bytes after
                 // Turkish letters are replaced. For example, "Ali" becomes "416C69".
                 name = makeHexASCII(name);
-                b.komutGonder("AT+CPBW=" + id + ",\"" + number + "\"," + type + ",\"" + name + "\"");
+                connection.komutGonder("AT+CPBW=" + id + ",\"" + number + "\"," + type + ",\"" + name + "\"");
             }
 
             // The comparer returns the same sign as CompareTo, so the list stays ordered by name.
@@ -425,7 +425,7 @@ namespace ElveTro
         {
             int i = 0;
             // AT+CPBW with only a location and no number clears that SIM location.
-            b.komutGonder("AT+CPBW=" + Convert.ToString(id));
+            connection.komutGonder("AT+CPBW=" + Convert.ToString(id));
             foreach (PhoneBookEntry pbe in simPhoneBook)
             {
                 if (pbe.id == id)

@@ -12,7 +12,7 @@ namespace ElveTro
         bool gettingconcatsms;
         static Hashtable concatMsgArray = new Hashtable();
         static Hashtable concatMsgParts = new Hashtable(); // the part texts of each message in concatMsgArray, by part number
-         Connection b;
+         Connection connection;
          SmsManager manager;
          SmsH s;
          volatile bool waitingForReply;
@@ -36,23 +36,23 @@ namespace ElveTro
         {
             s = new SmsH();
             manager = owner;
-            b = modemBaglantisi;
-            b.receiver.addListener(this);
+            connection = modemBaglantisi;
+            connection.receiver.addListener(this);
         }
 
         public void updateList()
         {
             SmsManager.readFromSim = 0;
-            b.komutGonder("AT+CMGF=0");
+            connection.komutGonder("AT+CMGF=0");
             waitingForReply = true;
-            b.komutGonder("AT+CPMS?");
+            connection.komutGonder("AT+CPMS?");
             int counter = 0;
             while (waitingForReply && counter < 250)
             {
                 System.Threading.Thread.Sleep(300);
                 counter++;
             }
-            b.komutGonder("AT+CMGL=4");
+            connection.komutGonder("AT+CMGL=4");
         }
             
         public void receivedCommand(string c)
@@ -248,7 +248,7 @@ namespace ElveTro
                                 }
                                 gettingconcatsms = false;
                             }
-                            b.komutGonder("AT+CMGD=" + toBeDeleted); // if we are saving this messages we can delete them after we got them
+                            connection.komutGonder("AT+CMGD=" + toBeDeleted); // if we are saving this messages we can delete them after we got them
                         }
                         else
                         {
@@ -329,7 +329,7 @@ namespace ElveTro
                                 gettingconcatsms = false;
                             }
                             
-                            b.komutGonder("AT+CMGD=" + toBeDeleted);
+                            connection.komutGonder("AT+CMGD=" + toBeDeleted);
                         }
                         if (!s.concatsms || (s.concatsms && s.lastPart))
                         {
@@ -479,13 +479,13 @@ namespace ElveTro
             }
             waitingForReply = true;
             gettingReport = true;
-            b.komutGonder("AT+CPMS=\"SR\",\"\",\"\"");
+            connection.komutGonder("AT+CPMS=\"SR\",\"\",\"\"");
             System.Threading.Thread.Sleep(500);
-            b.komutGonder("AT+CMGF=0");
+            connection.komutGonder("AT+CMGF=0");
             tempIndex = newMessageIndex;
             System.Threading.Thread.Sleep(1000);
             toBeDeleted = tempIndex2;
-            b.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
+            connection.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -513,12 +513,12 @@ namespace ElveTro
             {
                 System.Threading.Thread.Sleep(1000);
             }
-            b.komutGonder("AT+CPMS=\"ME\",\"ME\",\"\"");
+            connection.komutGonder("AT+CPMS=\"ME\",\"ME\",\"\"");
             System.Threading.Thread.Sleep(500);
-            b.komutGonder("AT+CMGF=0");
+            connection.komutGonder("AT+CMGF=0");
             System.Threading.Thread.Sleep(1000);
             toBeDeleted = tempIndex2;
-            b.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
+            connection.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
             
         }
 
@@ -544,12 +544,12 @@ namespace ElveTro
             {
                 System.Threading.Thread.Sleep(1000);
             }
-            b.komutGonder("AT+CPMS=\"SM\",\"SM\",\"\"");
+            connection.komutGonder("AT+CPMS=\"SM\",\"SM\",\"\"");
             System.Threading.Thread.Sleep(500);
-            b.komutGonder("AT+CMGF=0");
+            connection.komutGonder("AT+CMGF=0");
             System.Threading.Thread.Sleep(500);
             toBeDeleted = tempIndex2;
-            b.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
+            connection.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
             
 
         }

@@ -20,7 +20,7 @@ namespace ElveTro
         public static bool smsSendingMethod = false;
         public static bool concatSMS = false;
 
-        private Connection b;
+        private Connection connection;
         private int messageIndexInMemory = -1;
         private int finalMessageIndex = -1;
         private int sonuc = -1;
@@ -32,8 +32,8 @@ namespace ElveTro
 
         public SmsSender(Connection modemBaglantisi)
         {
-            b = modemBaglantisi;
-            b.receiver.addListener(this);
+            connection = modemBaglantisi;
+            connection.receiver.addListener(this);
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace ElveTro
             // treats -1 as "not yet".
             sonuc = -1;
             s.no = s.no.Trim();
-            b.komutGonder("AT+CMGF=0");
+            connection.komutGonder("AT+CMGF=0");
             System.Threading.Thread.Sleep(200);
 
             string pdu = String.Empty;
@@ -238,7 +238,7 @@ namespace ElveTro
                 }
             }
 
-            b.komutGonder("AT+CMGF=0");
+            connection.komutGonder("AT+CMGF=0");
             concatSMS = false;
 
             return sonuc;
@@ -255,7 +255,7 @@ namespace ElveTro
                 // The length given to the modem is in octets and leaves out the service centre
                 // part. For example, a 60-character PDU with a 12-digit centre number gives
                 // (60-4-12)/2 = 22.
-                b.komutGonder("AT+CMGW=" + ((pdu.Length - 4 - notIncludedinPduLength) / 2));
+                connection.komutGonder("AT+CMGW=" + ((pdu.Length - 4 - notIncludedinPduLength) / 2));
                 int counter2 = 0;
                 while (!canEnterText && !errorFlag)
                 {
@@ -272,7 +272,7 @@ namespace ElveTro
                 {
                     return false;
                 }
-                b.komutGonder(pdu + ctrlZ);
+                connection.komutGonder(pdu + ctrlZ);
                 // Cleared so that the next command waits for a new prompt.
                 canEnterText = false;
                 int counter = 0;
@@ -288,7 +288,7 @@ namespace ElveTro
                 {
                     return false;
                 }
-                b.komutGonder("AT+CMSS=" + Convert.ToString(messageIndexInMemory));
+                connection.komutGonder("AT+CMSS=" + Convert.ToString(messageIndexInMemory));
                 counter = 0;
                 while (finalMessageIndex == -1 && !errorFlag)
                 {
@@ -315,7 +315,7 @@ namespace ElveTro
             {
                 // Cleared so that this part waits for its own reference, not the previous part's.
                 sonuc = -1;
-                b.komutGonder("AT+CMGS=" + ((pdu.Length - 4 - notIncludedinPduLength) / 2));
+                connection.komutGonder("AT+CMGS=" + ((pdu.Length - 4 - notIncludedinPduLength) / 2));
                 int counter2 = 0;
                 while (!canEnterText && !errorFlag)
                 {
@@ -332,7 +332,7 @@ namespace ElveTro
                 {
                     return false;
                 }
-                b.komutGonder(pdu + ctrlZ);
+                connection.komutGonder(pdu + ctrlZ);
                 canEnterText = false;
                 // This loop ends when receivedCommand sets sonuc, from a reference or from a numeric
                 // error code, or errorFlag, from any error line.

@@ -25,12 +25,12 @@ namespace ElveTro
         public string[] props;
         private Form1 owner;
         public BulkSignManager bulkManager;
-        public StkManager(Connection b, Form1 manager)
+        public StkManager(Connection modemConnection, Form1 manager)
         {
-            baglanti = b;
+            baglanti = modemConnection;
             owner = manager;
             bulkManager = new BulkSignManager(this, manager);
-            b.receiver.addListener(this);
+            modemConnection.receiver.addListener(this);
         }
         public void getMainMenu()
         {
