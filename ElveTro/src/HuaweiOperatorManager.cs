@@ -11,12 +11,12 @@ namespace ElveTro
 
         public override void automaticSelectionOn() {
 
-            // Clears the ready flag before the command so that startX waits for a fresh ready
-            // signal instead of a stale one.
+            // Clears the ready flag before the command so that retrieveOperatorWhenSimReady waits for
+            // a fresh ready signal instead of a stale one.
             Form1.simReady = false; 
             connection.komutGonder("AT+COPS=0,2,\"\"");
             System.Threading.Thread.Sleep(1000);
-            retOp = new System.Threading.Thread(startX);
+            retOp = new System.Threading.Thread(retrieveOperatorWhenSimReady);
             retOp.Start(); 
 
 
@@ -27,7 +27,7 @@ namespace ElveTro
        /// Polls every 2 seconds with no time limit; if the flag never turns true, this thread never
        /// ends.
        /// </summary>
-       public void startX()
+       public void retrieveOperatorWhenSimReady()
         {
  
             do{
