@@ -380,8 +380,8 @@ namespace ElveTro
         {
             if (connection == null)
                 return;
-            if (opManager.firstThread != null)
-                opManager.firstThread.Abort();
+            if (opManager.signalThread != null)
+                opManager.signalThread.Abort();
             if (opManager.retOp != null)
                 opManager.retOp.Abort();
             connection.close();

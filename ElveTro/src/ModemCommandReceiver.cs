@@ -15,7 +15,7 @@ namespace ElveTro
 
         Connection mainConnection;
         private String command;
-        public  Thread firstThread = null;
+        public  Thread readerThread = null;
         List<AtCommandListener> listeners;
 
         public ModemCommandReceiver(Connection connection)
@@ -26,8 +26,8 @@ namespace ElveTro
         }
         public void start()
         {
-            firstThread = new Thread(FirstEntryPoint);
-            firstThread.Start();
+            readerThread = new Thread(readLines);
+            readerThread.Start();
         }
 
 
@@ -40,7 +40,7 @@ namespace ElveTro
             listeners.Add(al);
             return retVal;  }
 
-        public void FirstEntryPoint()
+        public void readLines()
         {
          
             try
@@ -94,10 +94,10 @@ namespace ElveTro
 
         internal void stop()
         {
-            if (firstThread != null)
+            if (readerThread != null)
                 try
                 {
-                    firstThread.Abort();
+                    readerThread.Abort();
                 }
                 catch (ThreadStartException) { }           
         }

@@ -16,7 +16,7 @@ namespace ElveTro {
         public List<NetworkProvider> networkProviders;
         public bool refreshed;
         public bool noNetwork = true;
-        public Thread firstThread;
+        public Thread signalThread;
         public Thread retOp;
         public bool currentReady = true;
         public int rssi = 99;
@@ -98,11 +98,11 @@ namespace ElveTro {
         }
         
         public virtual void start() {
-            firstThread = new Thread(new ThreadStart(FirstEntryPoint));
-            firstThread.Start();
+            signalThread = new Thread(new ThreadStart(pollSignal));
+            signalThread.Start();
         }
 
-        public void FirstEntryPoint() {
+        public void pollSignal() {
             try {
                 while (true) {
                     // CSQ polling is skipped while SmsSender.smsSendingMethod is set.
@@ -111,9 +111,9 @@ namespace ElveTro {
                     Thread.Sleep(5000);
                 }
             } catch (InvalidOperationException) {
-                firstThread.Abort();
+                signalThread.Abort();
             } catch (Exception) {
-                firstThread.Abort();
+                signalThread.Abort();
             }
         }
 
@@ -312,8 +312,8 @@ namespace ElveTro {
         }
 
         public override void start() {
-            firstThread = new Thread(new ThreadStart(FirstEntryPoint));
-            firstThread.Start();
+            signalThread = new Thread(new ThreadStart(pollSignal));
+            signalThread.Start();
         }
 
         public override void parseOperatorsString(string c) {
