@@ -69,9 +69,9 @@ namespace ElveTro
                 // 1) instead of keeping the id stored in the file.
                 pcrReader = new StreamReader(path, true);
                 List<PhoneBookEntry> tempEntries = (List<PhoneBookEntry>)mySerializer.Deserialize(pcrReader);
-                foreach (PhoneBookEntry ezw in tempEntries)
+                foreach (PhoneBookEntry entry in tempEntries)
                 {
-                    addPcEntry(ezw);
+                    addPcEntry(entry);
                 }
             }
             pcrReader.Close();

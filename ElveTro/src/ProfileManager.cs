@@ -130,9 +130,9 @@ namespace ElveTro {
             // Accepts the name with or without the extension: the file name always gets the
             // extension and the list lookup always goes without it, e.g. "Work" and "Work" plus
             // the extension both remove the same profile.
-            string lala = profileName;
+            string fileName = profileName;
             if (!profileName.EndsWith(Profile.extension))
-                lala += Profile.extension;
+                fileName += Profile.extension;
             else
                 profileName = profileName.Substring(0, profileName.Length - Profile.extension.Length);
             foreach (Profile p in profileList)
@@ -148,7 +148,7 @@ namespace ElveTro {
             try
             {
                 File.Delete(Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)
-                                     + @"\ElveTro\" + lala);
+                                     + @"\ElveTro\" + fileName);
             }
             catch (Exception exp)
             {
