@@ -462,7 +462,7 @@ namespace ElveTro
             irregularSMS.Start();
         }
 
-        private void startGettingStatu(int tempIndex2)
+        private void startGettingStatu(int index)
         {
             lock (receivingLock)
             {
@@ -484,8 +484,8 @@ namespace ElveTro
             connection.komutGonder("AT+CMGF=0");
             tempIndex = newMessageIndex;
             System.Threading.Thread.Sleep(1000);
-            toBeDeleted = tempIndex2;
-            connection.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
+            toBeDeleted = index;
+            connection.komutGonder("AT+CMGR=" + Convert.ToString(index));
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -497,7 +497,7 @@ namespace ElveTro
             
         }
 
-        private void startGettingModem(int tempIndex2)
+        private void startGettingModem(int index)
         {
             lock (receivingLock)
             {
@@ -508,7 +508,7 @@ namespace ElveTro
                 receiving = true;
             }
 
-            tempIndex = tempIndex2;
+            tempIndex = index;
             while (SmsSender.smsSendingMethod) // if modem is sending a message we will wait until it finishes
             {
                 System.Threading.Thread.Sleep(1000);
@@ -517,8 +517,8 @@ namespace ElveTro
             System.Threading.Thread.Sleep(500);
             connection.komutGonder("AT+CMGF=0");
             System.Threading.Thread.Sleep(1000);
-            toBeDeleted = tempIndex2;
-            connection.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
+            toBeDeleted = index;
+            connection.komutGonder("AT+CMGR=" + Convert.ToString(index));
             
         }
 
@@ -530,7 +530,7 @@ namespace ElveTro
             irregularSMS.Start();
         }
 
-        private void startGettingSIM(int tempIndex2)
+        private void startGettingSIM(int index)
         {
             lock (receivingLock)
             {
@@ -548,8 +548,8 @@ namespace ElveTro
             System.Threading.Thread.Sleep(500);
             connection.komutGonder("AT+CMGF=0");
             System.Threading.Thread.Sleep(500);
-            toBeDeleted = tempIndex2;
-            connection.komutGonder("AT+CMGR=" + Convert.ToString(tempIndex2));
+            toBeDeleted = index;
+            connection.komutGonder("AT+CMGR=" + Convert.ToString(index));
             
 
         }
