@@ -97,7 +97,8 @@ public class StkTests
         Assert.Equal("SIM Menü", f.stkManager.mainMenuTitle);
         Assert.Equal(mainMenu, f.stkManager.mainMenuArray.Select(x => x.text));
         f.showOpForm(true);
-        until(() => field<STKOperationsForm>(f, "opForm") != null, 10);
+        // set once the form is shown, so its handle exists for Invoke
+        until(() => f.opFormIsShown, 10);
         return field<STKOperationsForm>(f, "opForm");
     }
 
