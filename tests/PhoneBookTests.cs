@@ -123,12 +123,12 @@ public class PhoneBookTests
                 // a SIM of 4 locations is full: adding says so and leaves it as it is
                 pb.receivedCommand("+CPBW: (1-4),40,(128-255),20");
                 read(pb, 4);
-                Thread add = new Thread(() => pb.addNewEntryToSim("Can Er", "05009998877")) { IsBackground = true };
-                add.Start();
+                // on the window's thread, as its add button calls it
+                IAsyncResult add = f.BeginInvoke((MethodInvoker)(() => pb.addNewEntryToSim("Can Er", "05009998877")));
                 MyDialogBox box = null;
                 until(() => { try { box = Application.OpenForms.OfType<MyDialogBox>().FirstOrDefault(x => !x.IsDisposed && x.Controls.OfType<Label>().Any(l => l.Text == "MEMORY FULL")); } catch (InvalidOperationException) { } return box != null; }, 10);
                 box.Invoke((MethodInvoker)box.Close);
-                Assert.True(add.Join(5000));
+                Assert.True(add.AsyncWaitHandle.WaitOne(5000));
                 Assert.Equal(4, pb.simPhoneBook.Count);
             }
             finally { c.stopListening(); c.close(); Ui.Close(f); }
