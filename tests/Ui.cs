@@ -27,7 +27,8 @@ public static class Ui
         });
         t.IsBackground = true;
         t.Start();
-        made.WaitOne();
+        // the test host ends a thread that throws without a word, so the wait is bounded
+        Xunit.Assert.True(made.WaitOne(20000), "the window was not made");
         return window;
     }
 
